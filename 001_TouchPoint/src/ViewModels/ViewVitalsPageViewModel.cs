@@ -1,0 +1,105 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using System.Linq;
+using Prism.Commands;
+using TouchPoint.DBModels;
+using Xamarin.Forms;
+using Prism.Navigation;
+using TouchPoint.Services;
+
+namespace TouchPoint.ViewModels
+{
+    public class ViewVitalsPageViewModel : ViewModelBase
+    {
+        #region private members
+        private readonly LocalDbContext localDbContext;
+        #endregion
+        #region Constructors
+        public ObservableCollection<IDeviceReading> Readings { get; private set; }
+        public DelegateCommand RefreshCommand { get; private set; }
+        public DelegateCommand<IDeviceReading> ItemSelectedCommand { get; private set; }
+        /// <summary>
+        /// A new command is built on every read. It holds no state, so each instance behaves the
+        /// same.
+        /// </summary>
+        public DelegateCommand ExitCommand
+        {
+            get
+            {
+                return new DelegateCommand(async () =>
+                {
+                    await NavigateBack();
+                });
+            }
+        }
+
+        public ViewVitalsPageViewModel(LocalDbContext dbContext, INavigationService navigationService) : base(navigationService)
+        {
+            localDbContext = dbContext;
+            this.Title = "View Vital Recordings";
+            Readings = new ObservableCollection<IDeviceReading>();
+
+            RefreshCommand = new DelegateCommand(async () =>
+            {
+                await LoadReadings();
+            });
+
+            ItemSelectedCommand = new DelegateCommand<IDeviceReading>(async (IDeviceReading r) =>
+            {
+                await ItemSelected(r);
+            });
+
+        }
+
+
+        #endregion
+
+        #region Methods
+        private Task ItemSelected(IDeviceReading selectedItem)
+        {
+            return Task.CompletedTask;
+        }
+
+
+        /// <summary>
+        /// Clears first, then refills from the local database with the newest DateTime first. On
+        /// failure the error is reported and the list keeps whatever was added before the
+        /// exception, which may be nothing.
+        /// </summary>
+        public async Task LoadReadings()
+        {
+            try
+            {
+                Readings.Clear();
+                var readings = await localDbContext.GetAllDeviceReadings();
+                var sourcelist = readings.OrderByDescending(x => x.DateTime);
+                foreach (IDeviceReading b in sourcelist)
+                {
+                    Readings.Add(b);
+                }
+            }
+            catch(Exception ex)
+            {
+                // The report task is not awaited, so reporting never holds up the page.
+                _ = ErrorReportService.SendGeneralErrorAsync(ex,"ViewVitalsPage","LoadReadings");
+            }
+        }
+        public async override void OnNavigatedTo(INavigationParameters parameters)
+        {
+            base.OnNavigatedToAsync(parameters);
+
+            // Reloads on every arrival, including returns from other pages, so new readings
+            // appear.
+            await LoadReadings();
+        }
+
+        private async Task NavigateBack()
+        {
+            await NavigationService.GoBackAsync();
+        }
+
+
+        #endregion
+    }
+}

@@ -1,0 +1,33 @@
+#pragma warning disable 1591
+
+namespace TouchPoint.Droid {
+	
+	
+	public partial class Resource {
+
+		public partial class Styleable {
+
+			static Styleable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Styleable() {
+			}
+		}
+
+		public class Xml {
+
+			// aapt resource value: 0x7f110000
+			public const int xamarin_essentials_fileprovider_file_paths = 2131820544;
+
+			static Xml() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Xml() {
+			}
+		}
+
+		}
+}
+#pragma warning restore 1591

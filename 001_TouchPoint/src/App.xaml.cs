@@ -1,11 +1,18 @@
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
+using Plugin.BLE;
+using Plugin.BLE.Abstractions.Contracts;
 using Prism;
+using Prism.Ioc;
 using Prism.Unity;
 using Prism.Navigation;
 using System;
+using TouchPoint.BLEReadServices;
+using TouchPoint.DBModels;
 using TouchPoint.Services;
+using TouchPoint.ViewModels;
+using TouchPoint.Views;
 using TouchPoint.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,7 +21,6 @@ using Newtonsoft.Json.Linq;
 
 namespace TouchPoint
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("App.xaml")]
     public partial class App : PrismApplication
     {
         public const string ECG_Readings = "ECGReadings";
@@ -25,6 +31,36 @@ namespace TouchPoint
         public App() : this(null) { }
 
         public App(IPlatformInitializer initializer) : base(initializer) { }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<LoginPage>();
+            containerRegistry.RegisterForNavigation<TPMasterDetailPage>();
+            containerRegistry.RegisterForNavigation<TouchPointsPage>();
+            containerRegistry.RegisterForNavigation<VideoChatPage, VideoChatViewModel>();
+            containerRegistry.RegisterForNavigation<VideoPlayerPage, VideoPlayerViewModel>();
+            containerRegistry.RegisterForNavigation<VitalsPage>();
+            containerRegistry.RegisterForNavigation<ManualVitalsPage>();
+            containerRegistry.RegisterForNavigation<RecordVitalsPage>();
+            containerRegistry.RegisterForNavigation<ECGPage>();
+            containerRegistry.RegisterForNavigation<RequestHelpPage>();
+            containerRegistry.RegisterForNavigation<EducationPage>();
+            containerRegistry.RegisterForNavigation<SettingsPage>();
+            containerRegistry.RegisterForNavigation<AddDevicePage>();
+            containerRegistry.RegisterForNavigation<PairingPage>();
+            containerRegistry.RegisterForNavigation<DebuggerPage>();
+
+            containerRegistry.Register<LocalDbContext>();
+            containerRegistry.Register<CloudRestService>();
+            containerRegistry.RegisterInstance<IBluetoothLE>(CrossBluetoothLE.Current);
+            containerRegistry.RegisterInstance<IAdapter>(CrossBluetoothLE.Current.Adapter);
+            containerRegistry.Register<ReadService>();
+            containerRegistry.Register<PairingService>();
+            containerRegistry.Register<AndesFitReadService>();
+            containerRegistry.Register<ANDReadService>();
+            containerRegistry.Register<NoninReadService>();
+        }
 
         protected async override void OnInitialized()
         {

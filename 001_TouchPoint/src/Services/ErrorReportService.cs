@@ -14,7 +14,7 @@ namespace TouchPoint.Services
     {
 
         //Global error API POST
-        public static async Task<bool> SendGeneralErrorAsync(Exception ex, String PageSource, String methodSource, String comments)
+        public static async Task<bool> SendGeneralErrorAsync(Exception ex, String PageSource, String methodSource, String comments = "")
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
 

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
-using static TouchPoint.Views.GlucoseReviewPage;
 //references 
 using TouchPoint.Models;
 using Xamarin.Essentials;

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using TouchPoint.DBModels;
 using Microsoft.Extensions.Logging;
 using Prism.Navigation;
-using TouchPoint.Views.Framework;
 using Prism.Services;
 using Prism.Mvvm;
 using Plugin.BLE.Abstractions.Contracts;

@@ -7,6 +7,7 @@ using Prism.Services;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
+using Plugin.BLE.Abstractions.EventArgs;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
 using TouchPoint.Models;

@@ -5,7 +5,6 @@ using TouchPoint.Models;
 using Prism.Navigation;
 using TouchPoint.BLEDeviceInfo;
 using Xamarin.Forms;
-using GuidExtension;
 using System.Linq;
 using Plugin.BLE.Abstractions.EventArgs;
 using Plugin.BLE.Abstractions.Contracts;

@@ -1646,11 +1646,11 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "AndesFitPoReadIn", "");
                 TimeCheck.Stop();
                 this.Characteristic.ValueUpdated -= AndesFitPOReadIn;
-                ReadEventArgs args = new ReadEventArgs(null);
-                args.Success = false;
-                args.Message = ex.Message.ToString();
-                args.DeviceReadSource = "Medical";
-                ReadCompleteLocal(args);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "Medical";
+                ReadCompleteLocal(failArgs);
             }
         }
 

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using Prism.Commands;
-using Prism.Common;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
@@ -22,7 +21,6 @@ using TouchPoint.Services;
 using TouchPoint.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using TouchPoint.Tasks;
 using Xamarin.Forms.OpenTok.Service;
 using Plugin.BLE.Abstractions.Contracts;
 

@@ -5,7 +5,6 @@ using TouchPoint.Views;
 
 namespace TouchPoint.Views
 {
-	[XamlFilePath("Views/AddDevicePage.xaml")]
 	public partial class AddDevicePage : ContentPage
 	{
        

@@ -1,8 +1,6 @@
 namespace TouchPoint.Views
 {
-    using Prism.Modularity;
     using Prism.Navigation;
-    using Prism.Regions;
     using TouchPoint.Components.Templates;
     using TouchPoint.Services;
     using TouchPoint.ViewModels;

@@ -1,0 +1,7 @@
+namespace TouchPoint.BLEReadServices
+{
+    // Belongs to the Nonin pulse oximeter.
+    public class NoninReadService
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace TouchPoint.VideoPlayerLibrary
+{
+    public abstract class VideoSource : Element
+    {
+    }
+}

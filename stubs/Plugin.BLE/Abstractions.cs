@@ -1,5 +1,5 @@
-// Stand-in for Plugin.BLE (Bluetooth LE), written for this project: the connection options, the
-// connection error, and the extensions namespace that the app imports.
+// Stand-in for Plugin.BLE (Bluetooth LE), written for this project: the connection options and the
+// connection error.
 using System;
 
 namespace Plugin.BLE.Abstractions
@@ -18,13 +18,5 @@ namespace Plugin.BLE.Abstractions.Exceptions
             : base(message)
         {
         }
-    }
-}
-
-namespace Plugin.BLE.Abstractions.Extensions
-{
-    // Nothing of this namespace is used; the app only imports it.
-    internal static class Extensions
-    {
     }
 }

@@ -95,6 +95,9 @@ namespace TouchPoint.ViewModels
                 await GetVucaDetails();
             }
 
+            // The token is fetched before the list is shown, so no item can be selected without it.
+            this.TokenUrl = await CRService.GetVucaUrl();
+
             Medication.Clear();
 
             var VucaData = await localDBContext.VucaEducation
@@ -103,10 +106,6 @@ namespace TouchPoint.ViewModels
                 .ToListAsync();
 
             Medication.AddRange(VucaData);
-
-            // TokenUrl stays empty until this returns, so a selection made before then builds its
-            // link without the token part.
-            this.TokenUrl = await CRService.GetVucaUrl();
         }
 
         /// <summary>

@@ -13,6 +13,12 @@ namespace TouchPoint.Droid
             base.OnCreate(savedInstanceState);
             CrossCurrentActivity.Current.Init(this, savedInstanceState);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            // From Android 8 a notification shows only on a channel the app has created.
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+            {
+                var channel = new NotificationChannel(AppConstants.NotificationChannelName, AppConstants.NotificationChannelName, NotificationImportance.Default);
+                NotificationManager.FromContext(this).CreateNotificationChannel(channel);
+            }
             LoadApplication(new App());
         }
     }

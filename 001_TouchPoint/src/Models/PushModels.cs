@@ -15,7 +15,7 @@ namespace TouchPoint.Models
 
     /// <summary>
     /// A push message as the pages show it. surveyID is the schedule id of a survey request;
-    /// VidLink is the conference id of a video request.
+    /// VidLink is the video link of a video request; its first run of digits is the conference id.
     /// </summary>
     public class AppPushNotification
     {

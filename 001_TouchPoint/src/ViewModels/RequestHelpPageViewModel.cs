@@ -716,10 +716,10 @@ namespace TouchPoint.ViewModels
                 }
                 else if (hold.type == PushNotificationTypes.video)
                 {
-                    // VidLink must be an integer string, because int.Parse throws otherwise. A
-                    // value of 0 or less means no call to join, and the tap only closes the
-                    // banner.
-                    int vidlink = int.Parse(hold.VidLink);
+                    // The conference id is the first run of digits in VidLink; without digits
+                    // int.Parse throws. A value of 0 or less means no call to join, and the tap
+                    // only closes the banner.
+                    int vidlink = int.Parse(System.Text.RegularExpressions.Regex.Match(hold.VidLink, @"\d+").Value);
                     if (vidlink > 0)
                     {
                         TokBoxVidSession temp = await CRService.VideoChatSubscribe(vidlink);

@@ -368,9 +368,9 @@ namespace TouchPoint.ViewModels
                 }
                 else if (pushnote.type == PushNotificationTypes.video)
                 {
-                    // For video notices VidLink holds a numeric conference ID; only a positive ID
-                    // starts a session.
-                    int conferenceID = int.Parse(pushnote.VidLink);
+                    // For video notices VidLink holds the video link; its first run of digits is
+                    // the conference ID, and only a positive ID starts a session.
+                    int conferenceID = int.Parse(System.Text.RegularExpressions.Regex.Match(pushnote.VidLink, @"\d+").Value);
                     if (conferenceID > 0)
                     {
                         TokBoxVidSession vidsesh = await CRService.VideoChatSubscribe(conferenceID);

@@ -348,7 +348,7 @@ namespace TouchPoint.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Blood glucose monitor device successfully paired..
+        ///   Looks up a localized string similar to Add blood glucose monitor.
         /// </summary>
         internal static string SettingsAddBGText {
             get {
@@ -357,7 +357,7 @@ namespace TouchPoint.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Blood pressure monitor device successfully paired..
+        ///   Looks up a localized string similar to Add blood pressure monitor.
         /// </summary>
         internal static string SettingsAddBPText {
             get {
@@ -366,7 +366,7 @@ namespace TouchPoint.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Pulse ox device successfully paired..
+        ///   Looks up a localized string similar to Add pulse oximeter.
         /// </summary>
         internal static string SettingsAddPOText {
             get {
@@ -375,7 +375,7 @@ namespace TouchPoint.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Thermometer device successfully paired..
+        ///   Looks up a localized string similar to Add thermometer.
         /// </summary>
         internal static string SettingsAddTText {
             get {
@@ -384,7 +384,7 @@ namespace TouchPoint.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Weight scale device successfully paired..
+        ///   Looks up a localized string similar to Add weight scale.
         /// </summary>
         internal static string SettingsAddWTText {
             get {
@@ -987,7 +987,7 @@ namespace TouchPoint.Resx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ECG successfully paired..
+        ///   Looks up a localized string similar to Add ECG.
         /// </summary>
         internal static string SettingsAddECGText {
             get {

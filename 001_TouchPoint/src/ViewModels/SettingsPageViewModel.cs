@@ -353,6 +353,7 @@ namespace TouchPoint.ViewModels
             WeightScaleDevice = null;
             BloodPressureDevice = null;
             GlucometerDevice = null;
+            TemperatureDevice = null;
             ECGDevice = null;
             // Each row is matched by its Type code, which uses the same strings as the
             // "DeviceType" navigation parameter. If several rows share a type, the last one in the

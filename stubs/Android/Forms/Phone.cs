@@ -62,6 +62,9 @@ namespace Xamarin.Forms.Platform.Android
                 LoadReferences(assembly);
             }
             var type = FindMainLauncher(appAssemblies);
+            // An Android app always has its own files folder (.NET's Personal folder); here it is
+            // made under the home folder, else the app's database would land in the working folder.
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             UiThread.Instance.Invoke(() =>
             {
                 Reset();

@@ -206,6 +206,9 @@ namespace Xamarin.Forms.Platform.Android
                         Add(depth, ScreenLine.Other, "[Web] " + url.Url);
                     }
                     break;
+                case Image image when texts == null && image.Source is FileImageSource file:
+                    Add(depth, ScreenLine.Other, "[Image] " + file.File);
+                    break;
                 case ListView list:
                     VisitList(list, depth);
                     break;

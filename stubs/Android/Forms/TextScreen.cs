@@ -319,7 +319,9 @@ namespace Xamarin.Forms.Platform.Android
                 return open;
             }
             var kinds = new[] { ScreenLine.Button, ScreenLine.Toolbar, ScreenLine.Tap, ScreenLine.Radio };
-            var line = Match(Read().Lines.Where(l => kinds.Contains(l.Kind)), text, l => new[] { l.Name });
+            // The page's own items are matched before toolbar items of the same name (a confirm
+            // button over the page may repeat the toolbar item that opened it).
+            var line = Match(Read().Lines.Where(l => kinds.Contains(l.Kind)).OrderBy(l => l.Kind == ScreenLine.Toolbar), text, l => new[] { l.Name });
             if (line == null)
             {
                 return "nothing to tap shows \"" + text + "\"";

@@ -3,7 +3,6 @@
 // outside the app's pages (alerts, notifications, sounds, speech, browser opens) and tells the app's
 // pages when they appear and disappear.
 using System;
-using System.IO;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,8 +62,9 @@ namespace Xamarin.Forms.Platform.Android
                 LoadReferences(assembly);
             }
             var type = FindMainLauncher(appAssemblies);
-            // The app's private files folder (SpecialFolder.Personal) always exists on the phone.
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
+            // An Android app always has its own files folder (.NET's Personal folder); here it is
+            // made under the home folder, else the app's database would land in the working folder.
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             UiThread.Instance.Invoke(() =>
             {
                 Reset();

@@ -41,6 +41,7 @@ namespace TouchPoint
             containerRegistry.RegisterForNavigation<VideoChatPage, VideoChatViewModel>();
             containerRegistry.RegisterForNavigation<VideoPlayerPage, VideoPlayerViewModel>();
             containerRegistry.RegisterForNavigation<VitalsPage>();
+            containerRegistry.RegisterForNavigation<ViewVitalsPage>();
             containerRegistry.RegisterForNavigation<ManualVitalsPage>();
             containerRegistry.RegisterForNavigation<RecordVitalsPage>();
             containerRegistry.RegisterForNavigation<ECGPage>();

@@ -18,6 +18,16 @@ namespace TouchPoint.ViewModels
         #region Constructors
         public ObservableCollection<IDeviceReading> Readings { get; private set; }
         public DelegateCommand RefreshCommand { get; private set; }
+
+        private bool isRefreshing;
+        /// <summary>
+        /// Set by the list when it is pulled down; cleared when the readings are loaded again.
+        /// </summary>
+        public bool IsRefreshing
+        {
+            get { return isRefreshing; }
+            set { SetProperty(ref isRefreshing, value); }
+        }
         public DelegateCommand<IDeviceReading> ItemSelectedCommand { get; private set; }
         /// <summary>
         /// A new command is built on every read. It holds no state, so each instance behaves the
@@ -43,6 +53,7 @@ namespace TouchPoint.ViewModels
             RefreshCommand = new DelegateCommand(async () =>
             {
                 await LoadReadings();
+                IsRefreshing = false;
             });
 
             ItemSelectedCommand = new DelegateCommand<IDeviceReading>(async (IDeviceReading r) =>

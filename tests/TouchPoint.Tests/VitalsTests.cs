@@ -13,12 +13,6 @@ namespace TouchPoint.Tests
 {
     public class VitalsTests : AppTest
     {
-        public VitalsTests()
-        {
-            // The phone's files folder, where the app keeps its database.
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Documents");
-        }
-
         static T Saved<T>(T entity)
         {
             Phone.Invoke(() =>

@@ -38,6 +38,7 @@ namespace TouchPoint
             containerRegistry.RegisterForNavigation<LoginPage>();
             containerRegistry.RegisterForNavigation<TPMasterDetailPage>();
             containerRegistry.RegisterForNavigation<TouchPointsPage>();
+            containerRegistry.RegisterForNavigation<SurveyPage>();
             containerRegistry.RegisterForNavigation<VideoChatPage, VideoChatViewModel>();
             containerRegistry.RegisterForNavigation<VideoPlayerPage, VideoPlayerViewModel>();
             containerRegistry.RegisterForNavigation<VitalsPage>();

@@ -1579,6 +1579,9 @@ namespace TouchPoint.ViewModels
         {
             try
             {
+                // Leaving for the video player or a reading page saves what is held so far; a
+                // value held after that must still be saved at the end.
+                readingsSaved = false;
                 // The checks run in this order and the first substring match wins, so a
                 // question_type holding several keywords is filed under the earliest one. "bpmpo"
                 // contains "bpm", which is why it is tested inside the "bpm" branch. "bpmpo" holds
@@ -1707,6 +1710,9 @@ namespace TouchPoint.ViewModels
                 {
                     await localDbContext.SaveChangesAsync();
                     readingsSaved = true;
+                    // The stored vitals are let go, so a later save adds only what is held after
+                    // this one.
+                    hasWT = hasPO = hasBP = hasBG = hasTemp = false;
                 }
             }
             catch(Exception ex)

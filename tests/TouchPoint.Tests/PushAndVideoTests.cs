@@ -40,6 +40,11 @@ namespace TouchPoint.Tests
             Assert.Contains(">> Speaks: TouchPoints are available for this visit., Your check-in is ready", shown);
             shown = Do("tap Ignore");
             Assert.DoesNotContain("Heart Health", shown);
+            Do("push type=survey;id=101;message=Your check-in is ready;title=Heart Health");
+            shown = Do("tap Launch");
+            Assert.Contains("(SurveyPage)", shown);
+            Assert.Contains("What is your weight today?", shown);
+            Do("back");
 
             Do("menu");
             Do("tap Vital Signs");

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CareServer;
@@ -19,8 +18,6 @@ namespace TouchPoint.Tests
         public SurveyTests()
         {
             Environment.SetEnvironmentVariable("TOUCHPOINT_CORE_URL", care.Url);
-            // The phone's files folder, where its database goes.
-            Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Documents"));
         }
 
         public void Dispose()

@@ -20,8 +20,10 @@
 //             "notify": true,                            optional: it notifies (also true when
 //                                                        it has frames)
 //             "frames": [ "0678005000 5f00 {now} 4800" ] optional: hex notifications that
-//                                                        StartUpdatesAsync plays once, in order,
+//                                                        StartUpdatesAsync plays in order,
 //                                                        200 ms apart
+//             "repeat": 1                                optional: how many times the frames
+//                                                        are played (default 1)
 //           }
 //         ]
 //       }
@@ -141,6 +143,9 @@ namespace Plugin.BLE
         [JsonProperty("frames")]
         public List<string> Frames { get; set; } = new List<string>();
 
+        [JsonProperty("repeat")]
+        public int Repeat { get; set; } = 1;
+
         [JsonIgnore]
         public Peripheral Device { get; set; }
 
@@ -191,7 +196,7 @@ namespace Plugin.BLE
 
         async Task PlayFrames(CancellationToken token)
         {
-            foreach (var frame in Frames)
+            foreach (var frame in Enumerable.Repeat(Frames, Repeat).SelectMany(f => f))
             {
                 try
                 {

@@ -416,7 +416,7 @@ namespace TouchPoint.ViewModels
                     }
 
                     var servicei = await device.GetServiceAsync(DeviceConstants.CardioComm.ECG_Service_WECARDIO_ECG);
-                    var chari2 = await servicei.GetCharacteristicAsync(DeviceConstants.CardioComm.ECG_Characteristic_WECARDIO_ECG_Read);
+                    Characteristic = await servicei.GetCharacteristicAsync(DeviceConstants.CardioComm.ECG_Characteristic_WECARDIO_ECG_Read);
                     await StopMonitoringDevice();
                 }
                 else

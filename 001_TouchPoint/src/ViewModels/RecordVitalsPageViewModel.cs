@@ -720,7 +720,7 @@ namespace TouchPoint.ViewModels
             // success becomes the ReadingTaken parameter: 0 from the exit command and 1 after
             // recording. SurveyRead is always 1.
             ReadService.PassReading -= OutputReading;
-            await ReadService.StopReads();
+            await StopMonitoringDevice();
             NavigationParameters p = new NavigationParameters()
             {
                 {"ReadingTaken", success},
@@ -1942,7 +1942,7 @@ namespace TouchPoint.ViewModels
             {
                 var bytesIn = args.Characteristic.Value;
                 byte MachineStatus = bytesIn[0];
-                double Weight = BitConverter.ToUInt16(bytesIn, 1) * .1;
+                double Weight = BitConverter.ToUInt16(bytesIn, 1) / 10.0;
                 int year = bytesIn[3] | (bytesIn[4] << 8);
                 byte month = bytesIn[5];
                 byte day = bytesIn[6];
@@ -2155,7 +2155,7 @@ namespace TouchPoint.ViewModels
             try
             {
                 var bytesIn = args.Characteristic.Value;
-                double Weight = BitConverter.ToUInt16(bytesIn, 1) * .01;
+                double Weight = BitConverter.ToUInt16(bytesIn, 1) / 100.0;
                 int year = bytesIn[3] | (bytesIn[4] << 8);
                 byte month = bytesIn[5];
                 byte day = bytesIn[6];
@@ -2339,7 +2339,7 @@ namespace TouchPoint.ViewModels
                 // example, 986 gives 98.6 and 37 gives 37.
                 if(val > 500)
                 {
-                    temp = val * .1;
+                    temp = val / 10.0;
                 }
                 else
                 {

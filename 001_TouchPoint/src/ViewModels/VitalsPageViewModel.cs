@@ -463,11 +463,9 @@ namespace TouchPoint.ViewModels
                     List<ECGReading> remainingReadings = new List<ECGReading>();
                     List<ECGReading> ECGReadingList = JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get("ECGReadings", null));
 
-                    // Readings are sent only when the stored list holds more than one entry, so a
-                    // single stored ECG reading is never sent from here.
                     foreach (var reading in ECGReadingList)
                     {
-                        if (!reading.SyncedToServer && ECGReadingList.Count > 1)
+                        if (!reading.SyncedToServer)
                         {
                             ReadingFormat format = new ReadingFormat()
                             {

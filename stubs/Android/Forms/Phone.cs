@@ -3,6 +3,7 @@
 // outside the app's pages (alerts, notifications, sounds, speech, browser opens) and tells the app's
 // pages when they appear and disappear.
 using System;
+using System.IO;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +63,8 @@ namespace Xamarin.Forms.Platform.Android
                 LoadReferences(assembly);
             }
             var type = FindMainLauncher(appAssemblies);
+            // The app's private files folder (SpecialFolder.Personal) always exists on the phone.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             UiThread.Instance.Invoke(() =>
             {
                 Reset();

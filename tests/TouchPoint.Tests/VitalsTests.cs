@@ -88,7 +88,7 @@ namespace TouchPoint.Tests
             SignIn("northside", "john", "care4321");
             var weight = Saved(new WeightScaleReading { Weight = 176.2, ReadingInputType = ReadingInputType.Device });
             var manual = Saved(new BloodGlucoseReading { Reading = 222 });
-            Saved(new PairedDevice { Type = "WT" });
+            Saved(new PairedDevice { Type = "WT", DeviceId = Guid.NewGuid().ToString() });
             var ecg = new ECGReading { DataStream = "0A0B0C0D", ReadingInputType = ReadingInputType.Device };
             Preferences.Set("ECGReadings", JsonConvert.SerializeObject(new List<ECGReading> { ecg }));
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using CareServer;
+using TouchPoint.DBModels;
 using TouchPoint.Droid;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -53,6 +54,19 @@ namespace TouchPoint.Tests
             Do("type Password=" + password);
             Do("tap Login");
             return Do("tap Accept");
+        }
+
+        /// <summary>Stores rows in the phone's database, as the app's other pages would.</summary>
+        protected static void Store(params object[] rows)
+        {
+            Phone.Invoke(() =>
+            {
+                using (var db = new LocalDbContext())
+                {
+                    db.AddRange(rows);
+                    db.SaveChanges();
+                }
+            });
         }
 
         protected bool Logged(string text) => Care.Log.Any(line => line.Contains(text));

@@ -8,16 +8,6 @@ namespace TouchPoint.Tests
 {
     public class ShellTests : AppTest
     {
-        // Stores rows in the phone's database, as the app's other pages would.
-        static void Store(params object[] rows)
-        {
-            using (var db = new LocalDbContext())
-            {
-                db.AddRange(rows);
-                db.SaveChanges();
-            }
-        }
-
         [Fact]
         public void TheMenuShowsThePatientAndReachesEveryPage()
         {

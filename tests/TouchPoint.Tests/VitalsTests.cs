@@ -13,19 +13,6 @@ namespace TouchPoint.Tests
 {
     public class VitalsTests : AppTest
     {
-        static T Saved<T>(T entity)
-        {
-            Phone.Invoke(() =>
-            {
-                using (var db = new LocalDbContext())
-                {
-                    db.Add(entity);
-                    db.SaveChanges();
-                }
-            });
-            return entity;
-        }
-
         static bool Synced(Func<LocalDbContext, IDeviceReading> find)
         {
             return Phone.Invoke(() =>
@@ -86,9 +73,9 @@ namespace TouchPoint.Tests
         public void TheOverviewSendsUnsentDeviceAndEcgReadingsAndGatesTheDeviceButtons()
         {
             SignIn("northside", "john", "care4321");
-            var weight = Saved(new WeightScaleReading { Weight = 176.2, ReadingInputType = ReadingInputType.Device });
-            var manual = Saved(new BloodGlucoseReading { Reading = 222 });
-            Saved(new PairedDevice { Type = "WT", DeviceId = Guid.NewGuid().ToString() });
+            var weight = new WeightScaleReading { Weight = 176.2, ReadingInputType = ReadingInputType.Device };
+            var manual = new BloodGlucoseReading { Reading = 222 };
+            Store(weight, manual, new PairedDevice { Type = "WT", DeviceId = Guid.NewGuid().ToString() });
             var ecg = new ECGReading { DataStream = "0A0B0C0D", ReadingInputType = ReadingInputType.Device };
             Preferences.Set("ECGReadings", JsonConvert.SerializeObject(new List<ECGReading> { ecg }));
 
@@ -114,10 +101,10 @@ namespace TouchPoint.Tests
         {
             OpenVitals("renritor", "sam", "care5678");
             var day = new DateTime(2024, 3, 5, 8, 0, 0);
-            Saved(new BloodGlucoseReading { Reading = 105, DateTime = day });
-            Saved(new PulseOxReading { HeartRate = 72, OxygenLevel = 97, DateTime = day.AddHours(1) });
-            Saved(new BloodPressureReading { SystolicReading = 122, DiastolicReading = 81, HeartRateReading = 66, DateTime = day.AddHours(2) });
-            Saved(new WeightScaleReading { Weight = 181.5, DateTime = day.AddHours(3) });
+            Store(new BloodGlucoseReading { Reading = 105, DateTime = day },
+                new PulseOxReading { HeartRate = 72, OxygenLevel = 97, DateTime = day.AddHours(1) },
+                new BloodPressureReading { SystolicReading = 122, DiastolicReading = 81, HeartRateReading = 66, DateTime = day.AddHours(2) },
+                new WeightScaleReading { Weight = 181.5, DateTime = day.AddHours(3) });
 
             var shown = Do("tap View Vitals");
             var rows = shown.Split('\n').Where(l => l.StartsWith("  * ")).ToList();
@@ -129,7 +116,7 @@ namespace TouchPoint.Tests
                 "  * BG :  | 105 | 03/05/2024 | 8:00 AM"
             }, rows);
 
-            Saved(new TemperatureReading { Temperature = 99.1, DateTime = day.AddHours(4) });
+            Store(new TemperatureReading { Temperature = 99.1, DateTime = day.AddHours(4) });
             shown = Do("refresh");
             Assert.Contains("[List]\n", shown);
             Assert.Contains("  Reading Value\n  Time\n  * T :  | 99.1 | 03/05/2024 | 12:00 PM\n  * WT :", shown);

@@ -22,8 +22,6 @@ namespace TouchPoint.Services
     public class CloudRestService
     {
         public const int FailedCall = -1;
-        // The same key as App.Cloud_Key.
-        private const string TokenKey = "BearerToken";
         private static readonly HttpClient client = new HttpClient();
 
         public CloudRestService()
@@ -39,7 +37,7 @@ namespace TouchPoint.Services
             }
             if (response.error_code == 0)
             {
-                Preferences.Set(TokenKey, response.access_token);
+                Preferences.Set(App.Cloud_Key, response.access_token);
             }
             return response;
         }
@@ -123,12 +121,14 @@ namespace TouchPoint.Services
                 return new APIResponse() { result = "", error_code = FailedCall, message = "Unknown reading" };
             }
 
+            string accountName = await SecureStorage.GetAsync("account_name");
+            string appId = await SecureStorage.GetAsync("app_id");
             foreach (var value in values)
             {
                 var format = new ReadingFormat()
                 {
-                    account_name = await SecureStorage.GetAsync("account_name"),
-                    device_id = await SecureStorage.GetAsync("app_id"),
+                    account_name = accountName,
+                    device_id = appId,
                     question_type = value.Key,
                     result_value = value.Value.ToString(CultureInfo.InvariantCulture),
                     result_date = reading.DateTime.ToString("yyyy-MM-ddTHH:mm:ss"),
@@ -212,7 +212,7 @@ namespace TouchPoint.Services
         /// </summary>
         private async Task<string> Token()
         {
-            string token = Preferences.Get(TokenKey, "");
+            string token = Preferences.Get(App.Cloud_Key, "");
             if (token != "")
             {
                 return token;
@@ -227,7 +227,7 @@ namespace TouchPoint.Services
             {
                 return null;
             }
-            Preferences.Set(TokenKey, response.access_token);
+            Preferences.Set(App.Cloud_Key, response.access_token);
             return response.access_token;
         }
 

@@ -126,7 +126,7 @@ namespace Xamarin.Forms.Platform.Android
             while (Environment.TickCount64 - start < SettleLimit.TotalMilliseconds)
             {
                 Thread.Sleep(20);
-                var busy = Operations.Count > 0 && Phone.Alerts.Count == 0;
+                var busy = CountingContext.Operations > 0 && Phone.Alerts.Count == 0;
                 var quiet = (long)(busy ? BusyQuietPeriod : QuietPeriod).TotalMilliseconds;
                 if (ui.Pending == 0 && Environment.TickCount64 - ui.LastActivity >= quiet
                     && Phone.Services?.TimerDueWithin(quiet) != true)

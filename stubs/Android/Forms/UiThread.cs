@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace Xamarin.Forms.Platform.Android
 {
-    sealed class UiThread : SynchronizationContext
+    sealed class UiThread : CountingContext
     {
         static readonly Lazy<UiThread> instance = new Lazy<UiThread>(() => new UiThread());
 
@@ -46,35 +46,11 @@ namespace Xamarin.Forms.Platform.Android
 
         public override void Send(SendOrPostCallback d, object state)
         {
-            if (IsCurrent)
+            TryInvoke<object>(() =>
             {
                 d(state);
-                return;
-            }
-            Exception error = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(_ =>
-                {
-                    try
-                    {
-                        d(state);
-                    }
-                    catch (Exception e)
-                    {
-                        error = e;
-                    }
-                    finally
-                    {
-                        done.Set();
-                    }
-                }, null);
-                done.Wait();
-            }
-            if (error != null)
-            {
-                ExceptionDispatchInfo.Capture(error).Throw();
-            }
+                return null;
+            }, Timeout.InfiniteTimeSpan, out _);
         }
 
         // Runs func on the UI thread and waits at most timeout for it; false when the UI thread did not
@@ -129,21 +105,6 @@ namespace Xamarin.Forms.Platform.Android
             Send(_ => action(), null);
         }
 
-        public override SynchronizationContext CreateCopy()
-        {
-            return this;
-        }
-
-        public override void OperationStarted()
-        {
-            Operations.Started();
-        }
-
-        public override void OperationCompleted()
-        {
-            Operations.Completed();
-        }
-
         void Loop()
         {
             SetSynchronizationContext(this);
@@ -178,35 +139,13 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    // Async void methods of the app that have started and not yet finished, on the UI thread and on
-    // the push service's threads.
-    static class Operations
+    // A context that counts the async void methods of the app started on it and not yet finished, on
+    // the UI thread and on the push service's threads.
+    abstract class CountingContext : SynchronizationContext
     {
-        static int count;
+        static int operations;
 
-        public static int Count => Volatile.Read(ref count);
-
-        public static void Started()
-        {
-            Interlocked.Increment(ref count);
-        }
-
-        public static void Completed()
-        {
-            Interlocked.Decrement(ref count);
-        }
-    }
-
-    // The push service's threads: work posted from them goes to the thread pool; an exception that
-    // escapes is written to standard error.
-    sealed class BackgroundContext : SynchronizationContext
-    {
-        public static readonly BackgroundContext Instance = new BackgroundContext();
-
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            ThreadPool.QueueUserWorkItem(_ => Run(() => d(state)));
-        }
+        public static int Operations => Volatile.Read(ref operations);
 
         public override SynchronizationContext CreateCopy()
         {
@@ -215,12 +154,24 @@ namespace Xamarin.Forms.Platform.Android
 
         public override void OperationStarted()
         {
-            Operations.Started();
+            Interlocked.Increment(ref operations);
         }
 
         public override void OperationCompleted()
         {
-            Operations.Completed();
+            Interlocked.Decrement(ref operations);
+        }
+    }
+
+    // The push service's threads: work posted from them goes to the thread pool; an exception that
+    // escapes is written to standard error.
+    sealed class BackgroundContext : CountingContext
+    {
+        public static readonly BackgroundContext Instance = new BackgroundContext();
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            ThreadPool.QueueUserWorkItem(_ => Run(() => d(state)));
         }
 
         public void Run(Action action)

@@ -5,30 +5,11 @@ using System.Windows.Input;
 
 namespace Prism.Commands
 {
-    public class DelegateCommand : ICommand
+    public class DelegateCommand : DelegateCommand<object>
     {
-        private readonly Action _executeMethod;
-
         public DelegateCommand(Action executeMethod)
+            : base(parameter => executeMethod())
         {
-            _executeMethod = executeMethod;
-        }
-
-        // The command can always run, so this never fires.
-        public event EventHandler CanExecuteChanged
-        {
-            add { }
-            remove { }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public void Execute(object parameter)
-        {
-            _executeMethod();
         }
     }
 

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -19,6 +21,30 @@ namespace TouchPoint.Tests
             Assert.Equal("Education item: idtype=3 vid=301", Opened(Do("select How to use an inhaler")));
             Do("tap Cond");
             Assert.Equal("Education item: idtype=4 vid=401", Opened(Do("select Living with heart failure")));
+        }
+
+        // The viewer's token could not be had: a tap opens nothing and the app carries on.
+        [Fact]
+        public void AnItemTappedWithoutTheViewersTokenOpensNothing()
+        {
+            SignIn("renritor", "maria", "care1234");
+            Environment.SetEnvironmentVariable("TOUCHPOINT_CORE_URL", Care.Url + "/unreachable");
+            var errors = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(errors);
+            try
+            {
+                Do("menu");
+                Do("tap Education");
+                var shown = Do("select Lisinopril 10 mg tablet");
+                Assert.Contains("(EducationPage)", shown);
+                Assert.DoesNotContain("Browser opens", shown);
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            Assert.DoesNotContain("Unhandled exception", errors.ToString());
         }
 
         // What the care service's viewer shows at the address the browser opened.

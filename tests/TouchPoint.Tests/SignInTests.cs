@@ -1,3 +1,8 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using CareServer;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TouchPoint.Tests
@@ -36,6 +41,37 @@ namespace TouchPoint.Tests
             Do("tap Login");
             shown = Do("tap Accept");
             Assert.Contains("(TouchPointsPage)", shown);
+        }
+
+        [Fact]
+        public void TheTermsFollowTheAccountInAnyCaseAndNoAccountIsRefused()
+        {
+            Start();
+            Do("type Account Name=Renritor");
+            Assert.Contains("Maplewood Agency - North", Do("tap Login"));
+
+            Start();
+            Do("tap Login");
+            var shown = Do("tap Accept");
+            Assert.Contains("(LoginPage)", shown);
+            Assert.Contains("Username or password is invalid", shown);
+        }
+
+        // A care service that sends no education items: the patient's keys are stored all the same.
+        [Fact]
+        public async Task ASignInWhoseEducationItemsFailKeepsThePatient()
+        {
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "caredata.json")));
+            data["Vuca"] = null;
+            var file = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "caredata.json");
+            File.WriteAllText(file, data.ToString());
+            await using (var care = CareService.Start(0, file))
+            {
+                Environment.SetEnvironmentVariable("TOUCHPOINT_CORE_URL", care.Url);
+                var shown = SignIn("renritor", "maria", "care1234");
+                Assert.Contains("Hi, Maria Lopez!", shown);
+                Assert.Contains("Daily check-in", shown);
+            }
         }
     }
 }

@@ -13,7 +13,7 @@ namespace TouchPoint.Services
 		/// {0} and {1} and must go through string.Format with two arguments. Any literal brace
 		/// added to that text must be doubled, or formatting throws a FormatException.
 		/// </summary>
-		public static string disclaimerTextLoad = "“Please read the disclaimer below. At the bottom, please accept the terms to continue.</p>\n" +
+		public static string disclaimerTextLoad = "<p>Please read the disclaimer below. At the bottom, please accept the terms to continue.</p>\n" +
 			"\t\t\t\t\t\t\t\t\t<p><strong>Legal Disclaimer</strong></p>\n"+
 				"\t\t\t\t\t\t\t\t\t<p><strong>Application Content</strong></p>\n" +
 				"\t\t\t\t\t\t\t\t\t<p>\n"+

@@ -162,33 +162,42 @@ namespace TouchPoint.ViewModels
 
         private async Task OnItemSelected(VucaData selectedItem)
         {
-            // Type codes are "meds", "admi" and "cond". Any other type opens nothing.
-            if (selectedItem.Type == "meds")
+            try
             {
-                // NDC9 with dashes removed. For example, "12345-6789" becomes "123456789".
-                string noDash = selectedItem.NDC9Formatted.Replace("-", "");
-                // TokenUrl must already carry a query string, since parameters are appended with
-                // "&".
-                vucaUrl = TokenUrl + "&idtype=1&drugid=" + noDash;
-                await Browser.OpenAsync(vucaUrl, BrowserLaunchMode.SystemPreferred);
-            }
-            else
-            {
-                if (selectedItem.Type == "cond")
+                // Type codes are "meds", "admi" and "cond". Any other type opens nothing.
+                if (selectedItem.Type == "meds")
                 {
-                    // Conditions use id type 4 and administration items use id type 3. Both pass
-                    // the video id rather than a drug id.
-                    vucaUrl = TokenUrl + "&idtype=4&vid=" + selectedItem.VucaVideoID.ToString();
+                    // NDC9 with dashes removed. For example, "12345-6789" becomes "123456789".
+                    string noDash = selectedItem.NDC9Formatted.Replace("-", "");
+                    // TokenUrl must already carry a query string, since parameters are appended with
+                    // "&".
+                    vucaUrl = TokenUrl + "&idtype=1&drugid=" + noDash;
                     await Browser.OpenAsync(vucaUrl, BrowserLaunchMode.SystemPreferred);
                 }
                 else
                 {
-                    if (selectedItem.Type == "admi")
+                    if (selectedItem.Type == "cond")
                     {
-                        vucaUrl = TokenUrl + "&idtype=3&vid=" + selectedItem.VucaVideoID.ToString();
+                        // Conditions use id type 4 and administration items use id type 3. Both pass
+                        // the video id rather than a drug id.
+                        vucaUrl = TokenUrl + "&idtype=4&vid=" + selectedItem.VucaVideoID.ToString();
                         await Browser.OpenAsync(vucaUrl, BrowserLaunchMode.SystemPreferred);
                     }
+                    else
+                    {
+                        if (selectedItem.Type == "admi")
+                        {
+                            vucaUrl = TokenUrl + "&idtype=3&vid=" + selectedItem.VucaVideoID.ToString();
+                            await Browser.OpenAsync(vucaUrl, BrowserLaunchMode.SystemPreferred);
+                        }
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                // Without the viewer's token (its request failed) the address is not absolute and
+                // the browser throws; the error is reported and the page stays.
+                ErrorReportService.SendGeneralErrorAsync(ex, "EducationPage", "OnItemSelected", "");
             }
         }
 

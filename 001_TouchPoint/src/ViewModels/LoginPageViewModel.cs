@@ -35,7 +35,7 @@ namespace TouchPoint.ViewModels
         /// AcceptCommand.
         /// </summary>
         public DelegateCommand NavigateMainPage => new DelegateCommand(async () => { await EndUserNotice(0); });
-        private string accountName;
+        private string accountName = "";
         public string AccountName
         {
             get => accountName;
@@ -233,7 +233,7 @@ namespace TouchPoint.ViewModels
             }
             else
             {
-                await dialogService.DisplayAlertAsync(Resx.AppResources.NoInternetAvailableTitle, Resx.AppResources.NoInternetAvailableTitle, Resx.AppResources.Close);
+                await dialogService.DisplayAlertAsync(Resx.AppResources.NoInternetAvailableTitle, Resx.AppResources.NoInternetAvailableBody, Resx.AppResources.Close);
             }
 
         }
@@ -349,30 +349,6 @@ namespace TouchPoint.ViewModels
             {
                 try
                 {
-                    // Existing rows are loaded first so that only fetched items not already in
-                    // this list are added. When the local table is empty, the whole fetched set is
-                    // added at once.
-                    var vucaHold = localDbContext.VucaEducation.ToList();
-                    var vucaResponses = await CRService.GetVucaData();
-
-                    if (vucaHold.Count == 0 && vucaResponses.Data.Count != 0)
-                    {
-                        localDbContext.VucaEducation.AddRange(vucaResponses.Data);
-                    }
-                    else
-                    {
-                        foreach (var vuca in vucaResponses.Data)
-                        {
-                            if (!vucaHold.Contains(vuca))
-                            {
-                                localDbContext.VucaEducation.Add(vuca);
-                            }
-                        }
-                    }
-                    // Everything in this try block is best effort. If any step throws, the error
-                    // is reported and the keys after that step are not written. Sign-in still goes
-                    // on to store the schedule and navigate.
-                    await localDbContext.SaveChangesAsync();
                     await SecureStorage.SetAsync("account_name", creds.account_name);
                     await SecureStorage.SetAsync("patient_name", response.userData.FirstName + " " + response.userData.LastName);
                     await SecureStorage.SetAsync("patient_user_id", response.userData.UserID);
@@ -398,6 +374,29 @@ namespace TouchPoint.ViewModels
                         await SecureStorage.SetAsync("patient_provider", response.AppProviderName);
                     }
 
+                    // The education items come last and are best effort: if this step throws, the
+                    // error is reported, the keys above are already stored, and sign-in goes on.
+                    // Existing rows are loaded first so that only fetched items not already in
+                    // this list are added. When the local table is empty, the whole fetched set is
+                    // added at once.
+                    var vucaHold = localDbContext.VucaEducation.ToList();
+                    var vucaResponses = await CRService.GetVucaData();
+
+                    if (vucaHold.Count == 0 && vucaResponses.Data.Count != 0)
+                    {
+                        localDbContext.VucaEducation.AddRange(vucaResponses.Data);
+                    }
+                    else
+                    {
+                        foreach (var vuca in vucaResponses.Data)
+                        {
+                            if (!vucaHold.Contains(vuca))
+                            {
+                                localDbContext.VucaEducation.Add(vuca);
+                            }
+                        }
+                    }
+                    await localDbContext.SaveChangesAsync();
                 }
                 catch (Exception ex)
                 {
@@ -447,158 +446,160 @@ namespace TouchPoint.ViewModels
         {
             string orgName = "";
             string orgAbb = "";
+            // Lowercased as in the list check, so "Renritor" gets the terms of "renritor".
+            string acct = AccountName.ToLower();
           
-            if(AccountName == "lorsarix")
+            if(acct == "lorsarix")
             {
                 orgName = "Sample Care Group";
                 orgAbb = "SCG";
             }
             else
-            if(AccountName == "renritor")
+            if(acct == "renritor")
             {
                 orgName = "Maplewood Agency - North";
                 orgAbb = "MAN";
             }
             else
-            if (AccountName == "zennetor")
+            if (acct == "zennetor")
             {
                 orgName = "Maplewood Agency - South";
                 orgAbb = "MAS";
             }
             else
-            if (AccountName == "velledex")
+            if (acct == "velledex")
             {
                 orgName = "Riverbend Services";
                 orgAbb = "RBS";
             }
             else
-            if (AccountName == "adelmofc")
+            if (acct == "adelmofc")
             {
                 orgName = "Oakridge Partners";
                 orgAbb = "OP";
             }
             else
-            if (AccountName == "tellavia")
+            if (acct == "tellavia")
             {
                 orgName = "Silverleaf Services";
                 orgAbb = "SLS";
             }
             else
-            if (AccountName == "nortevik")
+            if (acct == "nortevik")
             {
                 orgName = "Brightstone Services";
                 orgAbb = "BSS";
             }
             else
-            if (AccountName == "sns")
+            if (acct == "sns")
             {
                 orgName = "Cedar Agency";
                 orgAbb = "CDA";
             }
             else
-            if (AccountName == "beldenor")
+            if (acct == "beldenor")
             {
                 orgName = "Elmstone Group";
                 orgAbb = "EG";
             }
             else
-            if (AccountName == "dratafen")
+            if (acct == "dratafen")
             {
                 orgName = "Lakeside Agency";
                 orgAbb = "LSA";
             }
             else
-            if (AccountName == "jalbelio")
+            if (acct == "jalbelio")
             {
                 orgName = "Pinecrest Agency";
                 orgAbb = "PCA";
             }
             else
-            if (AccountName == "telnonixmodesto")
+            if (acct == "telnonixmodesto")
             {
                 orgName = "Granite Group East";
                 orgAbb = "GGE";
              }
             else
-            if (AccountName == "telnonixpleasanton")
+            if (acct == "telnonixpleasanton")
             {
                 orgName = "Granite Group West";
                 orgAbb = "GGW";
             }
             else
-            if (AccountName == "inhome")
+            if (acct == "inhome")
             {
                 orgName = "Willowby";
                 orgAbb = "Willowby";
             }
             else
-            if (AccountName == "elcaminohospital")
+            if (acct == "elcaminohospital")
             {
                 orgName = "Stonebridge Medical Center";
                 orgAbb = "SMC";
             }
             else
-            if (AccountName == "sydarexobdavikhh")
+            if (acct == "sydarexobdavikhh")
             {
                 orgName = "Harborview";
                 orgAbb = "Harborview";
             }
             else
-            if (AccountName == "fennofen")
+            if (acct == "fennofen")
             {
                 orgName = "Fernhill Agency";
                 orgAbb = "FHA";
             }
             else
-            if (AccountName == "talvinex")
+            if (acct == "talvinex")
             {
                 orgName = "Birchwood";
                 orgAbb = "Birchwood";
             }
 
             else
-            if (AccountName == "fennorel")
+            if (acct == "fennorel")
             {
                 orgName = "Clearbrook";
                 orgAbb = "Clearbrook";
             }
 
             else
-            if (AccountName == "pathways")
+            if (acct == "pathways")
             {
                 orgName = "Meadowlark";
                 orgAbb = "meadowlark";
             }
 
             else
-            if (AccountName == "lorritiahh")
+            if (acct == "lorritiahh")
             {
                 orgName = "Summit Division A";
                 orgAbb = "summita";
             }
 
             else
-            if (AccountName == "lorritiahospice")
+            if (acct == "lorritiahospice")
             {
                 orgName = "Summit Division B";
                 orgAbb = "summitb";
             }
 
             else
-            if (AccountName == "lorritiacp")
+            if (acct == "lorritiacp")
             {
                 orgName = "Summit Division C";
                 orgAbb = "summitc";
             }
 
             else
-            if (AccountName == "lorritia")
+            if (acct == "lorritia")
             {
                 orgName = "Summit Headquarters";
                 orgAbb = "summit";
             }
             else
-            if (AccountName == "lorritiacc")
+            if (acct == "lorritiacc")
             {
                 orgName = "Summit Division D";
                 orgAbb = "summitd";

@@ -128,18 +128,19 @@ namespace TouchPoint.ViewModels
             DeviceID = await SecureStorage.GetAsync("app_id");
             ShowNothingDue = false;
             ShowTPList = false;
+            // Pairs with the unsubscribe in OnNavigatedFrom, so notices are handled only while
+            // this page is shown; made before the awaits below, so a page left during the load
+            // does not subscribe after its unsubscribe.
+            MessagingCenter.Subscribe<string, AppPushNotification>("AppNotes", "New Push notification", async (sender, arg) =>
+            {
+                await HandlePushNotification(arg);
+            });
             // Gives control back before the connectivity alert and the schedule load, so
             // navigation to the page can finish first.
             await Task.Yield();
             // Only warns when there is no internet; the load below still runs.
             await CheckConnectivityStatus();
             await LoadTouchPoints();
-            // Pairs with the unsubscribe in OnNavigatedFrom, so notices are handled only while
-            // this page is shown.
-            MessagingCenter.Subscribe<string, AppPushNotification>("AppNotes", "New Push notification", async (sender, arg) =>
-            {
-                await HandlePushNotification(arg);
-            });
             if (parameters.ContainsKey("urlnav"))
             {
                 var keys = parameters.Keys;
@@ -153,15 +154,14 @@ namespace TouchPoint.ViewModels
         }
         /// <summary>
         /// Reloads the server schedule into the local database, then shows only active tasks
-        /// scheduled today whose status is not 2, earliest first. The list is emptied first, so it
-        /// stays empty if the load fails.
+        /// scheduled today whose status is not 2, earliest first. The list is emptied only after
+        /// the awaits, so loads that overlap do not both add their rows; a failed load keeps it.
         /// </summary>
         public async Task LoadTouchPoints()
         {
             try
             {
                 isTPRefreshing = true;
-                UserTouchPoints.Clear();
                 await UpdatePatientSchedule();
                 LastTPUpdate = System.DateTime.Now;
                 var Notes = (from x in await localDbContext.GetAllUserTasks() orderby x.CreateDateTime descending select x); 
@@ -181,6 +181,7 @@ namespace TouchPoint.ViewModels
                 // This re-sort by scheduled time replaces the CreateDateTime order from the query
                 // above.
                 taskNotes = taskNotes.OrderBy(y => y.ScheduledDate).ToList();
+                UserTouchPoints.Clear();
                 foreach (var item in taskNotes)
                 {
                     // "h:mm tt" gives a 12-hour time, for example 14:05 shows as "2:05 PM".

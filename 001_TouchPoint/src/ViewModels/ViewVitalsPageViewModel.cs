@@ -74,16 +74,16 @@ namespace TouchPoint.ViewModels
 
 
         /// <summary>
-        /// Clears first, then refills from the local database with the newest DateTime first. On
-        /// failure the error is reported and the list keeps whatever was added before the
-        /// exception, which may be nothing.
+        /// Refills from the local database with the newest DateTime first. The list is cleared only
+        /// once the readings are read, so loads that overlap do not both add them. On failure the
+        /// error is reported and the list keeps what it held.
         /// </summary>
         public async Task LoadReadings()
         {
             try
             {
-                Readings.Clear();
                 var readings = await localDbContext.GetAllDeviceReadings();
+                Readings.Clear();
                 var sourcelist = readings.OrderByDescending(x => x.DateTime);
                 foreach (IDeviceReading b in sourcelist)
                 {

@@ -98,13 +98,12 @@ namespace TouchPoint.ViewModels
             // The token is fetched before the list is shown, so no item can be selected without it.
             this.TokenUrl = await CRService.GetVucaUrl();
 
-            Medication.Clear();
-
             var VucaData = await localDBContext.VucaEducation
                 .Where(x => x.Type == "meds")
                 .OrderBy(x => x.Name)
                 .ToListAsync();
 
+            Medication.Clear();
             Medication.AddRange(VucaData);
         }
 
@@ -122,41 +121,38 @@ namespace TouchPoint.ViewModels
 
         public async Task LoadMedicationList()
         {
-            Medication.Clear();
-
             var VucaData = await localDBContext.VucaEducation
                 .Where(x => x.Type == "meds")
                 .OrderBy(x => x.Name)
                 .ToListAsync();
 
+            Medication.Clear();
             Medication.AddRange(VucaData);
         }
 
         /// <summary>
-        /// Shares the Medication collection with the other loaders. The last button pressed decides
-        /// what it holds.
+        /// Shares the Medication collection with the other loaders. Each clears it only once its
+        /// query has returned, so the last query to finish decides what it holds.
         /// </summary>
         public async Task LoadAdministrationList()
         {
-            Medication.Clear();
-
             var VucaData = await localDBContext.VucaEducation
                 .Where(x => x.Type == "admi")
                 .OrderBy(x => x.Name)
                 .ToListAsync();
 
+            Medication.Clear();
             Medication.AddRange(VucaData);
         }
 
         public async Task LoadConditionList()
         {
-            Medication.Clear();
-
             var VucaData = await localDBContext.VucaEducation
                 .Where(x => x.Type == "cond")
                 .OrderBy(x => x.Name)
                 .ToListAsync();
 
+            Medication.Clear();
             Medication.AddRange(VucaData);
         }
 

@@ -6,6 +6,7 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using Plugin.BLE;
 using TouchPoint.BLEDeviceInfo;
+using TouchPoint.DBModels;
 using TouchPoint.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -52,6 +53,22 @@ namespace TouchPoint.Tests
             Assert.Contains("Blood Pressure | Jumper Blood Pressure Monitor", shown);
             Assert.True(Logged("action=remove type=3 manufacturer=\"\" model=\"\" id=0a000002-"));
             Assert.True(Logged("action=add type=3 manufacturer=\"Jumper Blood Pressure Monitor\" model=JPD-HA120 id=0a00000d-"));
+        }
+
+        [Fact]
+        public void AnIndieHealthThermometerIsStoredWithItsOwnTypeId()
+        {
+            SignIn("renritor", "maria", "care1234");
+            Devices();
+            Pair("Temp", "Indie Health Thermometer");
+            var typeId = Phone.Invoke(() =>
+            {
+                using (var db = new LocalDbContext())
+                {
+                    return db.PairedDevices.Single().TypeId;
+                }
+            });
+            Assert.Equal(11, typeId);
         }
 
         // Frames before the last are ones the device's reader skips (a stale clock, an invalid or

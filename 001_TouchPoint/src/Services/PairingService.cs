@@ -31,8 +31,9 @@ namespace TouchPoint.Services
         /// </summary>
         PairReadResponse PairResponse;
         /// <summary>
-        /// Set just before a connect attempt and cleared after a disconnect. RestartScan checks it
-        /// so that a scan timeout during a connection does not start another scan.
+        /// Set just before a connect attempt and cleared after a failed connect or a disconnect.
+        /// RestartScan checks it so that a scan timeout during a connection does not start another
+        /// scan.
         /// </summary>
         public bool DevConnect;
         string DeviceID;
@@ -92,8 +93,8 @@ namespace TouchPoint.Services
         }
 
         /// <summary>
-        /// If a scan is already running, this only stops it and starts none. A fresh low-latency
-        /// scan starts only when the adapter is idle.
+        /// If a scan is already running, it is stopped first, so a fresh low-latency scan starts
+        /// either way.
         /// </summary>
         async Task StartScanningToPairAsync()
         {
@@ -101,7 +102,7 @@ namespace TouchPoint.Services
             {
                 await adapter.StopScanningForDevicesAsync();
             }
-            else if (!adapter.IsScanning)
+            if (!adapter.IsScanning)
             {
                 // Low-latency mode favours quick discovery over battery use while the user waits
                 // to pair.
@@ -128,6 +129,7 @@ namespace TouchPoint.Services
                 catch (Exception)
                 {
                     // After a failed connect, scanning resumes so the device can be found again.
+                    DevConnect = false;
                     await adapter.StartScanningForDevicesAsync();
                 }
             }
@@ -200,7 +202,8 @@ namespace TouchPoint.Services
 
         /// <summary>
         /// Stores the pairing for the current ProfileNumber, registers it with the cloud service,
-        /// raises NewPairing with the given result, then stops monitoring. The local save finishes
+        /// raises NewPairing with the given result, then stops monitoring. A failed result is only
+        /// raised; nothing is stored or registered for it. The local save finishes
         /// before the cloud call starts, so if the cloud call throws, the local row is already
         /// written and NewPairing is not raised. Because this is async void, callers carry on as
         /// soon as it reaches its first await, and its exceptions never reach them.
@@ -210,7 +213,8 @@ namespace TouchPoint.Services
             BioDeviceRequest BioDevice = new BioDeviceRequest();
             JALTETORResponse response = new JALTETORResponse();
 
-            switch (PairDevice.ProfileNumber)
+            // A failed pairing goes to the default case, like the placeholder profile 0.
+            switch (responseEvent.ResponseDetails.Success ? PairDevice.ProfileNumber : 0)
             {
                 //Andes Fit POx  
                 case 1:
@@ -441,7 +445,7 @@ namespace TouchPoint.Services
                 //Create the new PairedDevice Model
                 PairedDevice Indie_PairedDevice_Temp = new PairedDevice();
                 Indie_PairedDevice_Temp.Manufacturer = "IH";
-                Indie_PairedDevice_Temp.TypeId = 10;
+                Indie_PairedDevice_Temp.TypeId = 11;
                 Indie_PairedDevice_Temp.Type = "T";
                 Indie_PairedDevice_Temp.DeviceId = DeviceID;
                 Indie_PairedDevice_Temp.AddedOn = DateTime.Now;
@@ -453,14 +457,15 @@ namespace TouchPoint.Services
                 BioDevice.biodevice_type = 5;
                 BioDevice.biodevice_manufacturer = PairDevice.Name;
                 BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                BioDevice.biodevice_id = DeviceID;
                 await cloudRestService.AddBioDevice(BioDevice);
 
                 NewPairing?.Invoke(this, responseEvent);
                 break;
 
                 default:
-                    // Profiles without a case still report their result, but nothing is stored
-                    // locally or sent to the cloud.
+                    // Profiles without a case, and failed pairings, still report their result, but
+                    // nothing is stored locally or sent to the cloud.
                     NewPairing?.Invoke(this, responseEvent);
                     break;
             }

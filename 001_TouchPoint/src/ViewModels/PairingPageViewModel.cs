@@ -272,9 +272,7 @@ namespace TouchPoint.ViewModels
                 try
                 {
                     // Set before the connect call so a scan timeout during the connect does not
-                    // restart scanning. The catch below does not reset it, so after a failed
-                    // connect RestartScan no longer restarts the scan. Only the disconnect branch
-                    // of StopMonitoringDevice clears it.
+                    // restart scanning. The catch below resets it after a failed connect.
                     DevConnect = true;
                     // Connect To Device.
                     await adapter.ConnectToDeviceAsync(args.Device);
@@ -282,6 +280,7 @@ namespace TouchPoint.ViewModels
                 catch (Exception)
                 {
                     //If we have an issue go back to scanning mode
+                    DevConnect = false;
                     await adapter.StartScanningForDevicesAsync();
                 }
             }
@@ -500,272 +499,270 @@ namespace TouchPoint.ViewModels
             BioDeviceRequest BioDevice = new BioDeviceRequest();
             JALTETORResponse response = new JALTETORResponse();
 
-            // The catch further down covers only the speech, the alert and the navigation. An
-            // exception from the local save or the cloud call in the switch leaves this async void
-            // method unhandled.
+            // The catch further down covers the local save and the cloud call in the switch as
+            // well as the speech, the alert and the navigation.
             if (responseEvent.ResponseDetails.Success)
             {
                 //we were successful in pairing so save the device id into the Device Storage
                 //Save to local DB:
-
-                switch (PairDevice.ProfileNumber)
-                {
-                    // Every success adds a new PairedDevice row, and nothing here checks for an
-                    // existing row with the same DeviceId, so pairing one device twice stores it
-                    // twice. Local TypeId and cloud biodevice_type are separate codes. In the
-                    // cloud, 1 is weight, 2 pulse oximeter, 3 blood pressure, 4 glucometer, 5
-                    // thermometer and 9 ECG.
-                    case 1: //AndesFit Pulse Oximeter 350
-                        PairedDevice thepairdevice = new PairedDevice();
-                        thepairdevice.Manufacturer = "AndesFit";
-                        thepairdevice.TypeId = 1;
-                        thepairdevice.Type = "PO";
-                        thepairdevice.DeviceId = DeviceID;
-                        thepairdevice.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(thepairdevice);
-                        await localDbContext.SaveChangesAsync();
-
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 2;  //Pulse Ox
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        // The cloud response is not inspected. DeviceAdded is 1 whatever the call
-                        // returns, as long as it does not throw.
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 2:  //A&D Blood Pressure
-                        PairedDevice devicebp = new PairedDevice();
-                        devicebp.Manufacturer = "AND";
-                        devicebp.TypeId = 2;
-                        devicebp.Type = "BP";
-                        devicebp.DeviceId = DeviceID;
-                        devicebp.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicebp);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 3;  //A&D BP
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 3: //A&D Weight Scale
-                        PairedDevice devicewt = new PairedDevice();
-                        devicewt.Manufacturer = "AND";
-                        devicewt.TypeId = 3;
-                        devicewt.Type = "WT";
-                        devicewt.DeviceId = DeviceID;
-                        devicewt.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicewt);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 1;  //A&D WT Scale
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 4: //Nonin3230 Pulse Oximeter
-                        PairedDevice devicenonpo = new PairedDevice();
-                        devicenonpo.Manufacturer = "Nonin";
-                        devicenonpo.TypeId = 1;
-                        devicenonpo.Type = "PO";
-                        devicenonpo.DeviceId = DeviceID;
-                        devicenonpo.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicenonpo);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 2;  //Pulse Ox
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 6: //Indie Health BP
-                        PairedDevice dvcindiebp = new PairedDevice();
-                        dvcindiebp.Manufacturer = "Indie Health";
-                        dvcindiebp.TypeId = 6;
-                        dvcindiebp.Type = "BP";
-                        dvcindiebp.DeviceId = DeviceID;
-                        dvcindiebp.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(dvcindiebp);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 3;  //Indie BP
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 7: //Oh'Care Blood Glucometer
-                        PairedDevice dvcohbg = new PairedDevice();
-                        dvcohbg.Manufacturer = "Oh'Care";
-                        dvcohbg.TypeId = 7;
-                        dvcohbg.Type = "BG";
-                        dvcohbg.DeviceId = DeviceID;
-                        dvcohbg.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(dvcohbg);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 4;  //OhCare BG
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 8: //Indie Health Weight Scale
-                        PairedDevice devicewtIH = new PairedDevice();
-                        devicewtIH.Manufacturer = "IH";
-                        devicewtIH.TypeId = 8;
-                        devicewtIH.Type = "WT";
-                        devicewtIH.DeviceId = DeviceID;
-                        devicewtIH.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicewtIH);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 1;  //Weight
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 9:
-                        PairedDevice devicetwIHpo = new PairedDevice(); //Indie Health PO
-                        devicetwIHpo.Manufacturer = "IH";
-                        devicetwIHpo.TypeId = 9;
-                        devicetwIHpo.Type = "PO";
-                        devicetwIHpo.DeviceId = DeviceID;
-                        devicetwIHpo.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicetwIHpo);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 2;  //Pulse Ox
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 10: //Jumper PO
-                        PairedDevice devicetwJumperpo = new PairedDevice();
-                        devicetwJumperpo.Manufacturer = "Jumper";
-                        devicetwJumperpo.TypeId = 10;
-                        devicetwJumperpo.Type = "PO";
-                        devicetwJumperpo.DeviceId = DeviceID;
-                        devicetwJumperpo.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicetwJumperpo);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 2;  //Pulse Ox
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 11: //Indie Health THermometer
-                        PairedDevice devicetwIHT = new PairedDevice();
-                        devicetwIHT.Manufacturer = "IH";
-                        devicetwIHT.TypeId = 10;
-                        devicetwIHT.Type = "T";
-                        devicetwIHT.DeviceId = DeviceID;
-                        devicetwIHT.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicetwIHT);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 5;  //Thermometer
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 12:
-                        PairedDevice devicetwJumper = new PairedDevice(); //Jumper Weight
-                        devicetwJumper.Manufacturer = "Jumper";
-                        devicetwJumper.TypeId = 12;
-                        devicetwJumper.Type = "WT";
-                        devicetwJumper.DeviceId = DeviceID;
-                        devicetwJumper.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicetwJumper);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 1;  //Weight
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 13:
-                        PairedDevice devicetwJumperbp = new PairedDevice(); //Jumper Blood Pressure
-                        devicetwJumperbp.Manufacturer = "Jumper";
-                        devicetwJumperbp.TypeId = 13;
-                        devicetwJumperbp.Type = "BP";
-                        devicetwJumperbp.DeviceId = DeviceID;
-                        devicetwJumperbp.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicetwJumperbp);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 3;  //Blood Pressure
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 14:
-                        PairedDevice devicetwJumperT = new PairedDevice(); //Jumper Thermometer
-                        devicetwJumperT.Manufacturer = "Jumper";
-                        devicetwJumperT.TypeId = 14;
-                        devicetwJumperT.Type = "T";
-                        devicetwJumperT.DeviceId = DeviceID;
-                        devicetwJumperT.AddedOn = DateTime.Now;
-                        localDbContext.PairedDevices.Add(devicetwJumperT);
-                        await localDbContext.SaveChangesAsync();
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 5;  //Thermometer
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    case 15:
-                        // The ECG is kept as JSON in Preferences under "ECGDevice" rather than in
-                        // the local database. Only one ECG is held, and pairing another replaces
-                        // it.
-                        BLEDevice currentdevice = new BLEDevice();  //CardioComm
-                        currentdevice.Manufacturer = "CardioComm";
-                        currentdevice.TypeId = 15;
-                        currentdevice.Type = "ECG";
-                        currentdevice.DeviceId = DeviceID;
-                        currentdevice.AddedOn = DateTime.Now;
-                        Preferences.Set("ECGDevice", JsonConvert.SerializeObject(currentdevice));
-                        //Store Info into Cloud Also:
-                        BioDevice.biodevice_action = 1;  //Save Button
-                        BioDevice.biodevice_type = 9;  //ECG
-                        BioDevice.biodevice_manufacturer = PairDevice.Name;
-                        BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
-                        BioDevice.biodevice_id = DeviceID;
-                        response = await cloudRestService.AddBioDevice(BioDevice);
-                        break;
-                    // The placeholder profile 0 saves nothing here, yet a successful response
-                    // still leads to DeviceAdded = 1.
-                    default:
-                        break;
-                }
-
                 try
                 {
+                    switch (PairDevice.ProfileNumber)
+                    {
+                        // Every success adds a new PairedDevice row, and nothing here checks for an
+                        // existing row with the same DeviceId, so pairing one device twice stores it
+                        // twice. Local TypeId and cloud biodevice_type are separate codes. In the
+                        // cloud, 1 is weight, 2 pulse oximeter, 3 blood pressure, 4 glucometer, 5
+                        // thermometer and 9 ECG.
+                        case 1: //AndesFit Pulse Oximeter 350
+                            PairedDevice thepairdevice = new PairedDevice();
+                            thepairdevice.Manufacturer = "AndesFit";
+                            thepairdevice.TypeId = 1;
+                            thepairdevice.Type = "PO";
+                            thepairdevice.DeviceId = DeviceID;
+                            thepairdevice.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(thepairdevice);
+                            await localDbContext.SaveChangesAsync();
+
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 2;  //Pulse Ox
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            // The cloud response is not inspected. DeviceAdded is 1 whatever the call
+                            // returns, as long as it does not throw.
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 2:  //A&D Blood Pressure
+                            PairedDevice devicebp = new PairedDevice();
+                            devicebp.Manufacturer = "AND";
+                            devicebp.TypeId = 2;
+                            devicebp.Type = "BP";
+                            devicebp.DeviceId = DeviceID;
+                            devicebp.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicebp);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 3;  //A&D BP
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 3: //A&D Weight Scale
+                            PairedDevice devicewt = new PairedDevice();
+                            devicewt.Manufacturer = "AND";
+                            devicewt.TypeId = 3;
+                            devicewt.Type = "WT";
+                            devicewt.DeviceId = DeviceID;
+                            devicewt.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicewt);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 1;  //A&D WT Scale
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 4: //Nonin3230 Pulse Oximeter
+                            PairedDevice devicenonpo = new PairedDevice();
+                            devicenonpo.Manufacturer = "Nonin";
+                            devicenonpo.TypeId = 1;
+                            devicenonpo.Type = "PO";
+                            devicenonpo.DeviceId = DeviceID;
+                            devicenonpo.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicenonpo);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 2;  //Pulse Ox
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 6: //Indie Health BP
+                            PairedDevice dvcindiebp = new PairedDevice();
+                            dvcindiebp.Manufacturer = "Indie Health";
+                            dvcindiebp.TypeId = 6;
+                            dvcindiebp.Type = "BP";
+                            dvcindiebp.DeviceId = DeviceID;
+                            dvcindiebp.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(dvcindiebp);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 3;  //Indie BP
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 7: //Oh'Care Blood Glucometer
+                            PairedDevice dvcohbg = new PairedDevice();
+                            dvcohbg.Manufacturer = "Oh'Care";
+                            dvcohbg.TypeId = 7;
+                            dvcohbg.Type = "BG";
+                            dvcohbg.DeviceId = DeviceID;
+                            dvcohbg.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(dvcohbg);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 4;  //OhCare BG
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 8: //Indie Health Weight Scale
+                            PairedDevice devicewtIH = new PairedDevice();
+                            devicewtIH.Manufacturer = "IH";
+                            devicewtIH.TypeId = 8;
+                            devicewtIH.Type = "WT";
+                            devicewtIH.DeviceId = DeviceID;
+                            devicewtIH.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicewtIH);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 1;  //Weight
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 9:
+                            PairedDevice devicetwIHpo = new PairedDevice(); //Indie Health PO
+                            devicetwIHpo.Manufacturer = "IH";
+                            devicetwIHpo.TypeId = 9;
+                            devicetwIHpo.Type = "PO";
+                            devicetwIHpo.DeviceId = DeviceID;
+                            devicetwIHpo.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicetwIHpo);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 2;  //Pulse Ox
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 10: //Jumper PO
+                            PairedDevice devicetwJumperpo = new PairedDevice();
+                            devicetwJumperpo.Manufacturer = "Jumper";
+                            devicetwJumperpo.TypeId = 10;
+                            devicetwJumperpo.Type = "PO";
+                            devicetwJumperpo.DeviceId = DeviceID;
+                            devicetwJumperpo.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicetwJumperpo);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 2;  //Pulse Ox
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 11: //Indie Health THermometer
+                            PairedDevice devicetwIHT = new PairedDevice();
+                            devicetwIHT.Manufacturer = "IH";
+                            devicetwIHT.TypeId = 11;
+                            devicetwIHT.Type = "T";
+                            devicetwIHT.DeviceId = DeviceID;
+                            devicetwIHT.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicetwIHT);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 5;  //Thermometer
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 12:
+                            PairedDevice devicetwJumper = new PairedDevice(); //Jumper Weight
+                            devicetwJumper.Manufacturer = "Jumper";
+                            devicetwJumper.TypeId = 12;
+                            devicetwJumper.Type = "WT";
+                            devicetwJumper.DeviceId = DeviceID;
+                            devicetwJumper.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicetwJumper);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 1;  //Weight
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 13:
+                            PairedDevice devicetwJumperbp = new PairedDevice(); //Jumper Blood Pressure
+                            devicetwJumperbp.Manufacturer = "Jumper";
+                            devicetwJumperbp.TypeId = 13;
+                            devicetwJumperbp.Type = "BP";
+                            devicetwJumperbp.DeviceId = DeviceID;
+                            devicetwJumperbp.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicetwJumperbp);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 3;  //Blood Pressure
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 14:
+                            PairedDevice devicetwJumperT = new PairedDevice(); //Jumper Thermometer
+                            devicetwJumperT.Manufacturer = "Jumper";
+                            devicetwJumperT.TypeId = 14;
+                            devicetwJumperT.Type = "T";
+                            devicetwJumperT.DeviceId = DeviceID;
+                            devicetwJumperT.AddedOn = DateTime.Now;
+                            localDbContext.PairedDevices.Add(devicetwJumperT);
+                            await localDbContext.SaveChangesAsync();
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 5;  //Thermometer
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        case 15:
+                            // The ECG is kept as JSON in Preferences under "ECGDevice" rather than in
+                            // the local database. Only one ECG is held, and pairing another replaces
+                            // it.
+                            BLEDevice currentdevice = new BLEDevice();  //CardioComm
+                            currentdevice.Manufacturer = "CardioComm";
+                            currentdevice.TypeId = 15;
+                            currentdevice.Type = "ECG";
+                            currentdevice.DeviceId = DeviceID;
+                            currentdevice.AddedOn = DateTime.Now;
+                            Preferences.Set("ECGDevice", JsonConvert.SerializeObject(currentdevice));
+                            //Store Info into Cloud Also:
+                            BioDevice.biodevice_action = 1;  //Save Button
+                            BioDevice.biodevice_type = 9;  //ECG
+                            BioDevice.biodevice_manufacturer = PairDevice.Name;
+                            BioDevice.biodevice_modelnumber = PairDevice.ModelNumber;
+                            BioDevice.biodevice_id = DeviceID;
+                            response = await cloudRestService.AddBioDevice(BioDevice);
+                            break;
+                        // The placeholder profile 0 saves nothing here, yet a successful response
+                        // still leads to DeviceAdded = 1.
+                        default:
+                            break;
+                    }
+
                     //Now that the **** device is saved, lets get the **** outa here...
                     if (MainThread.IsMainThread)
                     {

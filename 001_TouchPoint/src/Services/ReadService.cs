@@ -95,11 +95,6 @@ namespace TouchPoint.Services
 
         public async Task StartReading()
         {
-            // One 30 second token is shared by every connect attempt in the loop. Once it has
-            // fired, each later ConnectToKnownDeviceAsync is cancelled at once and lands in a
-            // catch with a one second delay.
-            var cancellationtoken = new CancellationTokenSource(new TimeSpan(0, 0, 30));
-
             var paraMeters = new ConnectParameters();
 
             // Paired devices are tried in a fixed order: pulse oximeter, scale, cuff, glucometer.
@@ -107,7 +102,10 @@ namespace TouchPoint.Services
             // sets DevRead.
             while (DevRead == false)
             {
-                
+                // Each pass through the loop gets its own 30 second token, so a pass that ran out
+                // of time does not cancel the connect attempts of the later ones.
+                var cancellationtoken = new CancellationTokenSource(new TimeSpan(0, 0, 30));
+
                 if (ReadActive == false)
                 {
                     if (readPulseOx && PulseOxDevice != null && DevRead == false)
@@ -162,8 +160,8 @@ namespace TouchPoint.Services
                             if (device != null)
                             {
                                 ReadActive = true;
+                                break;
                             }
-                            break;
                         }
                         catch (Plugin.BLE.Abstractions.Exceptions.DeviceConnectionException e)
                         {
@@ -578,7 +576,7 @@ namespace TouchPoint.Services
             catch (Exception e)
             {
                 TimeCheck.Stop();
-                Characteristic.ValueUpdated -= AndesFitPOReadIn;
+                Characteristic?.ValueUpdated -= AndesFitPOReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
                 temp.Message = e.Message.ToString();
@@ -660,11 +658,11 @@ namespace TouchPoint.Services
             }
             catch (Plugin.BLE.Abstractions.Exceptions.DeviceConnectionException e)
             {
-                Characteristic.ValueUpdated -= ANDBPReadIn;
+                Characteristic?.ValueUpdated -= ANDBPReadIn;
             }
             catch (Exception e)
             {
-                Characteristic.ValueUpdated -= ANDBPReadIn;
+                Characteristic?.ValueUpdated -= ANDBPReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
                 temp.Message = e.Message.ToString();
@@ -785,8 +783,9 @@ namespace TouchPoint.Services
                 DateTime reading = DateTime.Now;
                 TimeSpan spread = new TimeSpan(0, 2, 0);
                 // Same strict two-minute window around the phone's clock as the A&D cuff. Readings
-                // outside it are ignored and the next notification is awaited.
-                if (readingTime.Subtract(spread) < reading && reading < readingTime.Add(spread))
+                // outside it are ignored and the next notification is awaited; once one is
+                // accepted, valueIn drops the rest.
+                if (valueIn == false && readingTime.Subtract(spread) < reading && reading < readingTime.Add(spread))
                 {
                     valueIn = true;
                     WeightScaleReading WeightReading = new WeightScaleReading();
@@ -945,9 +944,10 @@ namespace TouchPoint.Services
                 TimeSpan spread = new TimeSpan(0, 2, 0);
                 // Same test as the Indie Health cuff: && binds tighter than ||, so a timestamp
                 // within two minutes of either the current time or the device clock read before
-                // the reset is accepted.
-                if (readingTime.Subtract(spread) < reading && reading < readingTime.Add(spread) || readingTime.Subtract(spread) < indieHealthBPTime && indieHealthBPTime < readingTime.Add(spread))
+                // the reset is accepted. Once one is accepted, valueIn drops the rest.
+                if (valueIn == false && (readingTime.Subtract(spread) < reading && reading < readingTime.Add(spread) || readingTime.Subtract(spread) < indieHealthBPTime && indieHealthBPTime < readingTime.Add(spread)))
                 {
+                    valueIn = true;
                     WeightScaleReading WeightReading = new WeightScaleReading();
                     WeightReading.Weight = weight;
                     WeightReading.ReadingInputType = ReadingInputType.Device;
@@ -1024,7 +1024,7 @@ namespace TouchPoint.Services
                 StopMonitoringDevice();
                 ReadEventArgs temp = new ReadEventArgs(POReading);
                 temp.Success = true;
-                temp.DeviceReadSource = "Medical";
+                temp.DeviceReadSource = "MD300CI218";
                 ReadCompleteLocal(temp);
 
             }
@@ -1126,7 +1126,7 @@ namespace TouchPoint.Services
             }
             catch (Exception e)
             {
-                Characteristic.ValueUpdated -= NoninPOReadIn;
+                Characteristic?.ValueUpdated -= NoninPOReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
                 temp.Message = e.Message.ToString();

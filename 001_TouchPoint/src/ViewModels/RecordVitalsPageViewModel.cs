@@ -296,7 +296,7 @@ namespace TouchPoint.ViewModels
             this.JumperBPActive = false;
             this.JumperTActive = false;
             // ReadDevice stays this empty instance if no paired device of the requested type is
-            // found. OnDeviceDiscovered then parses its DeviceId.
+            // found. Its null DeviceId then matches no discovered device.
             ReadDevice = new PairedDevice();
 
             //Timer Reset
@@ -819,9 +819,8 @@ namespace TouchPoint.ViewModels
 
             // Only the device whose Id equals the stored DeviceId is connected; everything else
             // found during the scan is ignored. ParseExact with "D" needs the hyphenated
-            // 8-4-4-4-12 form. Any other form, or a null DeviceId, throws here, before the try
-            // block.
-            if(args.Device.Id == Guid.ParseExact(ReadDevice.DeviceId, "D"))
+            // 8-4-4-4-12 form. A null DeviceId (no paired device of this type) matches no device.
+            if(ReadDevice.DeviceId != null && args.Device.Id == Guid.ParseExact(ReadDevice.DeviceId, "D"))
             {
                 // Scanning is stopped before connecting. DevConnect then keeps RestartScan from
                 // starting another scan during the attempt.
@@ -835,8 +834,9 @@ namespace TouchPoint.ViewModels
                 catch (Exception e)
                 {
                     ErrorReportService.SendGeneralErrorAsync(e, "RecordVitals", "OnDeviceDiscovered", "");
-                    // After a failed connect the scan is restarted here directly. DevConnect stays
-                    // true, so later scan timeouts do not restart it.
+                    // After a failed connect DevConnect is cleared and the scan is restarted here
+                    // directly, so later scan timeouts restart it too.
+                    this.DevConnect = false;
                     await adapter.StartScanningForDevicesAsync();
                 }
             }
@@ -1604,7 +1604,7 @@ namespace TouchPoint.ViewModels
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "AndesFitPoRead", "");
                 TimeCheck.Stop();
-                this.Characteristic.ValueUpdated -= AndesFitPOReadIn;
+                this.Characteristic?.ValueUpdated -= AndesFitPOReadIn;
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
                 args.Message = ex.Message.ToString();
@@ -1693,7 +1693,7 @@ namespace TouchPoint.ViewModels
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "JumperPoRead", "");
                 TimeCheck.Stop();
-                this.Characteristic.ValueUpdated -= JumperPOReadIn;
+                this.Characteristic?.ValueUpdated -= JumperPOReadIn;
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
                 args.Message = ex.Message.ToString();
@@ -1794,12 +1794,12 @@ namespace TouchPoint.ViewModels
                 // A connection failure is only reported. Unlike the general case, no failed read
                 // reaches ReadCompleteLocal.
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "ANDBPRead", "Device Connection");
-                this.Characteristic.ValueUpdated -= ANDBPReadIn;
+                this.Characteristic?.ValueUpdated -= ANDBPReadIn;
             }
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "ANDBPReadIn", "General Issue");
-                this.Characteristic.ValueUpdated -= ANDBPReadIn;
+                this.Characteristic?.ValueUpdated -= ANDBPReadIn;
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
                 args.Message = ex.Message.ToString();

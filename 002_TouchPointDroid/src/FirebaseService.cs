@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.Content;
@@ -38,40 +39,42 @@ namespace TouchPoint.Droid
             // Check if message contains a notification payload.
             if (message.GetNotification() != null)
             {
-                // Only the body is read from a notification payload; the fields of the
-                // notification object are not filled from it.
+                // A notification payload is shown and forwarded as a standard message.
                 messageBody = message.GetNotification().Body;
+                notification.PushTitle = message.GetNotification().Title;
+                notification.PushMessage = messageBody;
             }
             else
             {
-                // Data values are read by position, not by key, so their order decides what each
-                // one means. A fifth value is accepted but never read.
-                var vals = message.Data.Values.ToList();
+                // Data values are read by their keys, as their order is not kept. A fifth value
+                // is accepted but never read.
+                var vals = new Dictionary<string, string>(message.Data);
                 // This is where messages will come from the 
                 // app backend services.
-                // The message sent contains 4 or 5 values in the following order - 
-                // type | surveyID or video link | Notification Message | Notification Title
+                // The message sent contains 4 or 5 values with the following keys (see
+                // AppConstants.FCMTemplateBody) - type | id: surveyID or video link (a video link
+                // may also come as link) | message: Notification Message | title: Notification Title
                 if (vals.Count == 5 || vals.Count == 4)
                 {
-                    notification.PushTitle = vals[3];
-                    notification.PushMessage = vals[2];
+                    notification.PushTitle = vals.GetValueOrDefault("title");
+                    notification.PushMessage = vals.GetValueOrDefault("message");
                     // Type strings must match exactly. An unknown type still keeps the title and
                     // message, but the type stays at its default.
-                    if(vals[0] == "standard")
+                    if(vals.GetValueOrDefault("type") == "standard")
                     {
                         notification.type = PushNotificationTypes.StandardMessage;
                     }
-                    if (vals[0] == "survey")
+                    if (vals.GetValueOrDefault("type") == "survey")
                     {
                         notification.type = PushNotificationTypes.SurveyRequest;
                         // A non-numeric survey id makes int.Parse throw, and nothing in this
                         // method catches it.
-                        notification.surveyID = int.Parse(vals[1]);
+                        notification.surveyID = int.Parse(vals.GetValueOrDefault("id"));
                     }
-                    if (vals[0] == "video")
+                    if (vals.GetValueOrDefault("type") == "video")
                     {
                         notification.type = PushNotificationTypes.VideoRequest;
-                        notification.VidLink = vals[1];
+                        notification.VidLink = vals.GetValueOrDefault("link") ?? vals.GetValueOrDefault("id");
                     }
                     
                 } 
@@ -174,22 +177,20 @@ namespace TouchPoint.Droid
                 // Check to see what sound to make
                 if (pushNotification.type == PushNotificationTypes.VideoRequest)
                 {
-                    if (player == null)
+                    // The player of the sound before is released before a new one replaces it.
+                    if (player != null)
                     {
-                        player = new MediaPlayer();
+                        player.Release();
                     }
-                    else
-                    {
-                        player.Reset();
-                    }
-                    // MediaPlayer.Create returns a new player, which replaces the one assigned
-                    // above.
                     player = MediaPlayer.Create(this, Resource.Raw.appointment);
                     player.Start();
                 }
                 if (pushNotification.type == PushNotificationTypes.SurveyRequest)
                 {
-                    player = new MediaPlayer();
+                    if (player != null)
+                    {
+                        player.Release();
+                    }
                     player = MediaPlayer.Create(this, Resource.Raw.alert);
                     player.Start();
                 }
@@ -200,20 +201,9 @@ namespace TouchPoint.Droid
             }
         }
 
-        // This starts a second sound for video and survey requests, in addition to the one from
-        // SendLocalNotification.
+        // The sound for video and survey requests comes from SendLocalNotification.
         void SendMessageToMainPage(AppPushNotification pushNotification)
         {
-            if (pushNotification.type == PushNotificationTypes.VideoRequest)
-            {
-                MediaPlayer player =  MediaPlayer.Create(this, Resource.Raw.appointment);
-                player.Start();
-            }
-            if (pushNotification.type == PushNotificationTypes.SurveyRequest)
-            {
-                MediaPlayer player = MediaPlayer.Create(this, Resource.Raw.alert);
-                player.Start();
-            }
             // Subscribers must use the string sender type and the exact message name "New Push
             // notification".
             MessagingCenter.Send<string, AppPushNotification>("AppNotes", "New Push notification", pushNotification);

@@ -22,6 +22,11 @@ namespace Android.Media
             sound = null;
         }
 
+        public void Release()
+        {
+            sound = null;
+        }
+
         public void Start()
         {
             if (sound == null)

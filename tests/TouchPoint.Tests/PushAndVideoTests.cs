@@ -36,11 +36,13 @@ namespace TouchPoint.Tests
             var shown = Do("push type=survey;id=101;message=Your check-in is ready;title=Heart Health");
             Assert.Contains("Heart Health\nYour check-in is ready\n[Button] Launch\n[Button] Ignore", shown);
             Assert.Contains(">> Notification: Heart Health: Your check-in is ready", shown);
-            Assert.Contains(">> Plays sound alert", shown);
+            Assert.Single(Regex.Matches(shown, ">> Plays sound alert"));
             Assert.Contains(">> Speaks: TouchPoints are available for this visit., Your check-in is ready", shown);
             shown = Do("tap Ignore");
             Assert.DoesNotContain("Heart Health", shown);
-            Do("push type=survey;id=101;message=Your check-in is ready;title=Heart Health");
+            // The values are read by their keys, whatever their order.
+            shown = Do("push title=Heart Health;id=101;message=Your check-in is ready;type=survey");
+            Assert.Contains("Heart Health\nYour check-in is ready\n[Button] Launch", shown);
             shown = Do("tap Launch");
             Assert.Contains("(SurveyPage)", shown);
             Assert.Contains("What is your weight today?", shown);
@@ -51,7 +53,7 @@ namespace TouchPoint.Tests
             shown = Do(VideoPush);
             Assert.Contains("(VitalsPage)", shown);
             Assert.Contains("Nurse visit\nYour nurse is ready", shown);
-            Assert.Contains(">> Plays sound appointment", shown);
+            Assert.Single(Regex.Matches(shown, ">> Plays sound appointment"));
             shown = Do("tap Launch");
             Assert.Contains(">> Browser opens https://video.example/visit/4521", shown);
         }

@@ -58,6 +58,23 @@ namespace TouchPoint.Tests
         }
 
         [Fact]
+        public void AThermometerGoneFromTheDatabaseIsPairedAnewFromSettings()
+        {
+            SignIn("renritor", "maria", "care1234");
+            Store(new PairedDevice { Manufacturer = "Jumper", Type = "T", DeviceId = Guid.NewGuid().ToString() });
+            Do("menu");
+            Assert.Contains("Jumper Thermometer", Do("tap Settings"));
+            Assert.Contains("(AddDevicePage)", Do("tap Weight"));
+            using (var db = new LocalDbContext())
+            {
+                db.PairedDevices.RemoveRange(db.PairedDevices);
+                db.SaveChanges();
+            }
+            Assert.Contains("(SettingsPage)", Do("back"));
+            Assert.Contains("(AddDevicePage)", Do("tap Temp"));
+        }
+
+        [Fact]
         public async Task TheVoiceSettingSurvivesARestartAndSignOutAsksForSignInAgain()
         {
             SignIn("renritor", "maria", "care1234");

@@ -97,6 +97,23 @@ namespace TouchPoint.Tests
         }
 
         [Fact]
+        public void AnEcgReadingSentBesideOneTheServiceRefusesIsNotSentAgain()
+        {
+            SignIn("northside", "john", "care4321");
+            var sent = new ECGReading { DataStream = Guid.NewGuid().ToString("N"), ReadingInputType = ReadingInputType.Device };
+            var refused = new ECGReading { DataStream = "", ReadingInputType = ReadingInputType.Device };
+            Preferences.Set(App.ECG_Readings, JsonConvert.SerializeObject(new List<ECGReading> { sent, refused }));
+
+            for (var visit = 0; visit < 2; visit++)
+            {
+                Do("menu");
+                Do("tap Vital Signs");
+            }
+            Assert.Single(Care.Log, line => line.Contains("type=ecg value=" + sent.DataStream));
+            Assert.Equal(new[] { true, false }, JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get(App.ECG_Readings, null)).Select(r => r.SyncedToServer));
+        }
+
+        [Fact]
         public void TheHistoryListsEveryReadingNewestFirstWithItsOwnLayoutAndRefreshReloadsIt()
         {
             OpenVitals("renritor", "sam", "care5678");

@@ -866,7 +866,7 @@ namespace TouchPoint.ViewModels
                         ViewSubmit = true;
                         ViewYesNo = false;
                         QuestionText = setQuestionView(CurrentQuestion);
-                        statementQuestionAnswer = "";
+                        StatementQuestionAnswer = "";
                         QuestionRefType = 8;
                         SetViews(8);
                         break;

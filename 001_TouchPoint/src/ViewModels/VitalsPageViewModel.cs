@@ -308,8 +308,6 @@ namespace TouchPoint.ViewModels
             {
                 Title = "TouchPoint";
             }
-
-            await CheckConnectivityStatus();
         }
 
         public override async void OnNavigatedTo(INavigationParameters parameters)
@@ -479,9 +477,8 @@ namespace TouchPoint.ViewModels
 
                            APIResponse res = await CRService.AddReading(format);
 
-                            // A failed send keeps the reading in remainingReadings. Any such
-                            // failure means the stored list is not rewritten in this pass, so
-                            // every reading in it is tried again on the next visit.
+                            // A failed send keeps the reading in remainingReadings, and unsynced
+                            // in the stored list, so it is tried again on the next visit.
                             if (res.error_code != 0)
                             {
                                 remainingReadings.Add(reading);
@@ -496,6 +493,13 @@ namespace TouchPoint.ViewModels
                                 reading.SyncedToServer = true;
                                 remainingReadings.Add(reading);
                                 Preferences.Set("ECGReadings", JsonConvert.SerializeObject(remainingReadings));
+                            }
+                            // Any other sent reading is stored as synced at once, so it is not
+                            // sent again.
+                            else
+                            {
+                                reading.SyncedToServer = true;
+                                Preferences.Set("ECGReadings", JsonConvert.SerializeObject(ECGReadingList));
                             }
                         }
                     }

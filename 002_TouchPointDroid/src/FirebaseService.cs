@@ -52,8 +52,8 @@ namespace TouchPoint.Droid
                 // This is where messages will come from the 
                 // app backend services.
                 // The message sent contains 4 or 5 values with the following keys (see
-                // AppConstants.FCMTemplateBody) - type | id: surveyID or video link (a video link
-                // may also come as link) | message: Notification Message | title: Notification Title
+                // AppConstants.FCMTemplateBody) - type | id: surveyID or video link | message:
+                // Notification Message | title: Notification Title
                 if (vals.Count == 5 || vals.Count == 4)
                 {
                     notification.PushTitle = vals.GetValueOrDefault("title");
@@ -74,7 +74,7 @@ namespace TouchPoint.Droid
                     if (vals.GetValueOrDefault("type") == "video")
                     {
                         notification.type = PushNotificationTypes.VideoRequest;
-                        notification.VidLink = vals.GetValueOrDefault("link") ?? vals.GetValueOrDefault("id");
+                        notification.VidLink = vals.GetValueOrDefault("id");
                     }
                     
                 } 

@@ -6,7 +6,7 @@ namespace TouchPoint.Tests
 {
     public class PushAndVideoTests : AppTest
     {
-        const string VideoPush = "push type=video;link=https://video.example/visit/4521;message=Your nurse is ready;title=Nurse visit";
+        const string VideoPush = "push type=video;id=https://video.example/visit/4521;message=Your nurse is ready;title=Nurse visit";
 
         static string Session(string shown) => Regex.Match(shown, @"session-\w+").Value;
 

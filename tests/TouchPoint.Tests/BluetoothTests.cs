@@ -20,7 +20,8 @@ namespace TouchPoint.Tests
     /// </summary>
     public class BluetoothTests : AppTest, IDisposable
     {
-        // A new phone's Bluetooth: pages that earlier tests' apps left open no longer hear it.
+        // A new phone's Bluetooth: pages that earlier tests' apps left open no longer hear it, and
+        // it holds no links.
         public BluetoothTests()
         {
             var adapter = CrossBluetoothLE.Current.Adapter;
@@ -28,6 +29,7 @@ namespace TouchPoint.Tests
             {
                 handlers.SetValue(adapter, null);
             }
+            ((System.Collections.IList)adapter.GetType().GetField("connected", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(adapter)).Clear();
         }
 
         // Pages that this test leaves open go on scanning; they find no devices.
@@ -126,6 +128,70 @@ namespace TouchPoint.Tests
             var debugger = Phone.Invoke(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext);
             var stream = (string)debugger.GetType().GetField("sampleReading", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(debugger);
             Assert.StartsWith("401F401F481F501F601F801FA01F801F601F501F481F401F381F", stream);
+        }
+
+        // The debugger's ECG comes in reach only after 30 seconds of tries; Stop All ends a read,
+        // and each read runs its own 40 seconds from its first packet.
+        [Fact]
+        public void TheDebuggerReadsAnEcgThatComesInReachLateAndEndsEachRead()
+        {
+            SignIn("renritor", "maria", "care1234");
+            var devices = Devices();
+            var inReach = File.ReadAllText(devices);
+            File.WriteAllText(devices, "[]");
+            Phone.Invoke(() => ((TPMasterDetailPageViewModel)Application.Current.MainPage.BindingContext).NavigateDebugger.Execute(null));
+            Do("tap Start Read Process");
+            Thread.Sleep(31000);
+            File.WriteAllText(devices, inReach);
+            SpinWait.SpinUntil(() => Debugger("sampleReading") != "", 5000);
+            var first = System.Diagnostics.Stopwatch.StartNew();
+            Assert.StartsWith("401F401F481F501F", Debugger("sampleReading"));
+
+            Do("tap Stop All");
+            var stopped = Debugger("sampleReading");
+            Thread.Sleep(1000);
+            Assert.Equal(stopped, Debugger("sampleReading"));
+
+            Thread.Sleep(TimeSpan.FromSeconds(6) - first.Elapsed);
+            Do("tap Start Read Process");
+            Thread.Sleep(TimeSpan.FromSeconds(43) - first.Elapsed);
+            Assert.True(Streams(), "the second read ended with the first one's 40 seconds");
+            Thread.Sleep(TimeSpan.FromSeconds(49) - first.Elapsed);
+            Assert.False(Streams(), "the second read did not end after its 40 seconds");
+        }
+
+        // A second pairing goes on scanning until the ECG comes in reach.
+        [Fact]
+        public void TheDebuggerPairsAgainWithAnEcgThatComesInReachLate()
+        {
+            SignIn("renritor", "maria", "care1234");
+            var devices = Devices();
+            var inReach = File.ReadAllText(devices);
+            Phone.Invoke(() => ((TPMasterDetailPageViewModel)Application.Current.MainPage.BindingContext).NavigateDebugger.Execute(null));
+            Do("tap Start Pair Process");
+            Thread.Sleep(1000);
+            File.WriteAllText(devices, "[]");
+            Do("tap Start Pair Process");
+            Thread.Sleep(4000);
+            File.WriteAllText(devices, inReach.Replace("5065836ab632", "5065836ab634"));
+            Thread.Sleep(4000);
+            var debugger = Phone.Invoke(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext);
+            Assert.EndsWith("5065836ab634", ((DebuggerPageViewModel)debugger).HoldDevice?.Id.ToString());
+        }
+
+        // A private field of the open debugger page's view model.
+        string Debugger(string field)
+        {
+            var debugger = Phone.Invoke(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext);
+            return (string)debugger.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(debugger);
+        }
+
+        // Whether the debugger's stream still grows.
+        bool Streams()
+        {
+            var stream = Debugger("sampleReading");
+            Thread.Sleep(600);
+            return Debugger("sampleReading") != stream;
         }
 
         // Points the Bluetooth stand-in at the example devices, the named one sending the given

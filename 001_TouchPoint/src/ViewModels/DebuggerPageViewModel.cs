@@ -112,7 +112,7 @@ namespace TouchPoint.ViewModels
                 {
                     status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
                 }
-                if (status == PermissionStatus.Unknown)
+                if (status != PermissionStatus.Granted)
                 {
                     await pageDialogService.DisplayAlertAsync("Could not get permissions", "Could not get permissions", "OK");
                 }
@@ -137,6 +137,7 @@ namespace TouchPoint.ViewModels
         public async Task StartPairing()
         {
             isPair = true;
+            DevConnect = false;
 
             // Detaching before attaching means repeated taps never leave duplicate handlers.
             // Duplicates would connect or pair more than once per event.
@@ -171,7 +172,7 @@ namespace TouchPoint.ViewModels
                 }
                 catch (Exception e)
                 {
-                  
+                    DevConnect = false;
                     await adapter.StartScanningForDevicesAsync();
 
                 }
@@ -210,7 +211,7 @@ namespace TouchPoint.ViewModels
         }
 
         /// <summary>
-        /// Keeps pairing scans going after each scan timeout until a connect has been attempted.
+        /// Keeps pairing scans going after each scan timeout until a connect is under way.
         /// </summary>
         private async void RestartScan(object sender, EventArgs args) {
                 if (!ble.Adapter.IsScanning && !DevConnect)
@@ -254,6 +255,7 @@ namespace TouchPoint.ViewModels
             adapter.DeviceDiscovered -= OnDeviceDiscovered;
             adapter.DeviceConnected -= OnDeviceConnected;
             adapter.ScanTimeoutElapsed -= RestartScan;
+            await StopReads();
         }
 
 
@@ -264,7 +266,6 @@ namespace TouchPoint.ViewModels
         public async Task StartReading()
         {
             TimeSpan timeSpan = new TimeSpan(0, 0, 30);
-            var cancellationtoken = new CancellationTokenSource(timeSpan);
             ConnectParameters paraMeters = new ConnectParameters();
 
             while (DevRead == false)
@@ -275,6 +276,7 @@ namespace TouchPoint.ViewModels
                     {
                         try
                         {
+                            using var cancellationtoken = new CancellationTokenSource(timeSpan);
                             var device1 = await adapter.ConnectToKnownDeviceAsync(Guid.ParseExact(ReadDeviceId, "D"), paraMeters, cancellationtoken.Token);
                             if (device1 != null)
                             {
@@ -377,15 +379,18 @@ namespace TouchPoint.ViewModels
         }
 
         /// <summary>
-        /// Any exception, including from Characteristic or HoldDevice not yet being set, is
-        /// swallowed, so this can be called at any stage.
+        /// Skips the characteristic when none is set, and swallows any exception, including from
+        /// HoldDevice not yet being set, so this can be called at any stage.
         /// </summary>
         public async Task StopMonitoringDevice()
         {
             try
             {
-                await Characteristic.StopUpdatesAsync();
-                Characteristic.ValueUpdated -= ReadIn;
+                if (Characteristic != null)
+                {
+                    await Characteristic.StopUpdatesAsync();
+                    Characteristic.ValueUpdated -= ReadIn;
+                }
                 await adapter.DisconnectDeviceAsync(HoldDevice);
             }
             catch (Exception ce)
@@ -430,6 +435,7 @@ namespace TouchPoint.ViewModels
            }
             catch (Exception ex)
             {
+                await StopMonitoringDevice();
             }
         }
 
@@ -450,14 +456,16 @@ namespace TouchPoint.ViewModels
                 Characteristic.ValueUpdated += ReadIn;
                 // 40000 ms: collection ends 40 s after the first notification, not 40 s after the
                 // connect.
+                ecgTimer?.Dispose();
                 ecgTimer = new System.Timers.Timer(40000);
+                timerRunning = false;
                 sampleReading = "";
                 await Characteristic.StartUpdatesAsync();
             }
             catch (Exception ex)
             {
-                Characteristic.ValueUpdated -= ReadIn;
-
+                Characteristic?.ValueUpdated -= ReadIn;
+                ReadActive = false;
             }
 
         }
@@ -511,6 +519,7 @@ namespace TouchPoint.ViewModels
         /// </summary>
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
+            ecgTimer.Stop();
             StopMonitoringDevice();
 
             var ecgJson1 = sampleReading;

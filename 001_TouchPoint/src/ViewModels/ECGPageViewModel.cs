@@ -149,10 +149,16 @@ namespace TouchPoint.ViewModels
             if (Characteristic != null)
             {
                 Characteristic.ValueUpdated -= ReadIn;
+                Characteristic.StopUpdatesAsync();
             }
             if (ecgTimer != null)
             {
                 ecgTimer.Elapsed -= OnTimedEvent;
+                ecgTimer.Dispose();
+            }
+            if (HoldDevice != null)
+            {
+                adapter.DisconnectDeviceAsync(HoldDevice);
             }
             this.ByteReading = null;
             this.CountDown = 0;
@@ -191,6 +197,7 @@ namespace TouchPoint.ViewModels
                 else
                 {
                     await NavigateBack(0);
+                    return;
                 }
 
                 // Lets the instruction text reach the UI before scanning work starts.
@@ -218,6 +225,7 @@ namespace TouchPoint.ViewModels
                     else
                     {
                         await NavigateBack(0);
+                        return;
                     }
 
                     await Task.Yield();
@@ -363,6 +371,7 @@ namespace TouchPoint.ViewModels
                     ErrorReportService.SendGeneralErrorAsync(ex, "ECGPage", "OnDeviceDiscovered", "");
 
                     // A failed connect goes back to scanning for the same device.
+                    DevConnect = false;
                     await adapter.StartScanningForDevicesAsync();
                 }
             }
@@ -481,13 +490,10 @@ namespace TouchPoint.ViewModels
                     ecgTimer.Elapsed -= OnTimedEvent;
                     ecgTimer.Stop();
                     timerRunning = false;
-                    // valueIn is only true after a full 40-second recording. Only then are
-                    // notifications stopped and the monitor disconnected.
-                    if (valueIn)
-                    {
-                        await Characteristic.StopUpdatesAsync();
-                        await adapter.DisconnectDeviceAsync(HoldDevice);
-                    }
+                    // Notifications are stopped and the monitor disconnected both after a full
+                    // recording and before a restart, so the restart's scan can find it again.
+                    await Characteristic.StopUpdatesAsync();
+                    await adapter.DisconnectDeviceAsync(HoldDevice);
 
                     await StopReads();
                 }
@@ -528,7 +534,7 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "ECGPage", "Read", "");
-                Characteristic.ValueUpdated -= ReadIn;
+                Characteristic?.ValueUpdated -= ReadIn;
             }
         }
 
@@ -544,7 +550,7 @@ namespace TouchPoint.ViewModels
 
                 // Only the first packet of a recording starts the countdown and attaches
                 // OnTimedEvent.
-                if (!timerRunning)
+                if (!timerRunning && !valueIn)
                 {
                     timerRunning = true;
                     CountDown = 40;
@@ -592,8 +598,8 @@ namespace TouchPoint.ViewModels
             // recording, about 41 seconds after the first packet.
             if (CountDown == 0)
             {
-                // Set before ReadComplete so StopMonitoringDevice also stops notifications and
-                // disconnects.
+                // Set before ReadComplete so a packet that arrives before ReadIn is detached does
+                // not start the countdown again.
                 valueIn = true;
                 ecgTimer.Elapsed -= OnTimedEvent;
                 ecgTimer.Stop();

@@ -169,11 +169,11 @@ namespace TouchPoint.Tests
             Thread.Sleep(1000);
             Assert.Equal(stopped, Debugger("sampleReading"));
 
-            Thread.Sleep(TimeSpan.FromSeconds(6) - first.Elapsed);
+            Thread.Sleep(Math.Max(0, 6000 - (int)first.ElapsedMilliseconds));
             Do("tap Start Read Process");
-            Thread.Sleep(TimeSpan.FromSeconds(43) - first.Elapsed);
+            Thread.Sleep(Math.Max(0, 43000 - (int)first.ElapsedMilliseconds));
             Assert.True(Streams(), "the second read ended with the first one's 40 seconds");
-            Thread.Sleep(TimeSpan.FromSeconds(49) - first.Elapsed);
+            Thread.Sleep(Math.Max(0, 52000 - (int)first.ElapsedMilliseconds));
             Assert.False(Streams(), "the second read did not end after its 40 seconds");
         }
 

@@ -136,14 +136,12 @@ namespace TouchPoint.Tests
         {
             SignIn("renritor", "maria", "care1234");
             Devices();
-            // No menu button binds NavigateDebugger: the menu's view model runs it.
-            Phone.Invoke(() => ((TPMasterDetailPageViewModel)Application.Current.MainPage.BindingContext).NavigateDebugger.Execute(null));
+            OpenDebugger();
             Do("tap Start Pair Process");
             Thread.Sleep(1000);
             Do("tap Start Read Process");
             Thread.Sleep(2000);
-            var debugger = Phone.Invoke(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext);
-            var stream = (string)debugger.GetType().GetField("sampleReading", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(debugger);
+            var stream = Stream();
             Assert.StartsWith("401F401F481F501F601F801FA01F801F601F501F481F401F381F", stream);
         }
 
@@ -156,18 +154,18 @@ namespace TouchPoint.Tests
             var devices = Devices();
             var inReach = File.ReadAllText(devices);
             File.WriteAllText(devices, "[]");
-            Phone.Invoke(() => ((TPMasterDetailPageViewModel)Application.Current.MainPage.BindingContext).NavigateDebugger.Execute(null));
+            OpenDebugger();
             Do("tap Start Read Process");
             Thread.Sleep(31000);
             File.WriteAllText(devices, inReach);
-            SpinWait.SpinUntil(() => Debugger("sampleReading") != "", 5000);
+            SpinWait.SpinUntil(() => Stream() != "", 5000);
             var first = System.Diagnostics.Stopwatch.StartNew();
-            Assert.StartsWith("401F401F481F501F", Debugger("sampleReading"));
+            Assert.StartsWith("401F401F481F501F", Stream());
 
             Do("tap Stop All");
-            var stopped = Debugger("sampleReading");
+            var stopped = Stream();
             Thread.Sleep(1000);
-            Assert.Equal(stopped, Debugger("sampleReading"));
+            Assert.Equal(stopped, Stream());
 
             Thread.Sleep(Math.Max(0, 6000 - (int)first.ElapsedMilliseconds));
             Do("tap Start Read Process");
@@ -184,7 +182,7 @@ namespace TouchPoint.Tests
             SignIn("renritor", "maria", "care1234");
             var devices = Devices();
             var inReach = File.ReadAllText(devices);
-            Phone.Invoke(() => ((TPMasterDetailPageViewModel)Application.Current.MainPage.BindingContext).NavigateDebugger.Execute(null));
+            OpenDebugger();
             Do("tap Start Pair Process");
             Thread.Sleep(1000);
             File.WriteAllText(devices, "[]");
@@ -192,23 +190,33 @@ namespace TouchPoint.Tests
             Thread.Sleep(4000);
             File.WriteAllText(devices, inReach.Replace("5065836ab632", "5065836ab634"));
             Thread.Sleep(4000);
-            var debugger = Phone.Invoke(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext);
-            Assert.EndsWith("5065836ab634", ((DebuggerPageViewModel)debugger).HoldDevice?.Id.ToString());
+            Assert.EndsWith("5065836ab634", Debugger().HoldDevice?.Id.ToString());
         }
 
-        // A private field of the open debugger page's view model.
-        string Debugger(string field)
+        // No menu button binds NavigateDebugger: the menu's view model runs it.
+        static void OpenDebugger()
         {
-            var debugger = Phone.Invoke(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext);
-            return (string)debugger.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(debugger);
+            Phone.Invoke(() => ((TPMasterDetailPageViewModel)Application.Current.MainPage.BindingContext).NavigateDebugger.Execute(null));
+        }
+
+        // The open debugger page's view model.
+        static DebuggerPageViewModel Debugger()
+        {
+            return (DebuggerPageViewModel)Phone.Invoke(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext);
+        }
+
+        // The debugger's raw stream: the hex of every notification of the current read.
+        static string Stream()
+        {
+            return (string)typeof(DebuggerPageViewModel).GetField("sampleReading", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Debugger());
         }
 
         // Whether the debugger's stream still grows.
         bool Streams()
         {
-            var stream = Debugger("sampleReading");
+            var stream = Stream();
             Thread.Sleep(600);
-            return Debugger("sampleReading") != stream;
+            return Stream() != stream;
         }
 
         // Points the Bluetooth stand-in at the example devices, the named one sending the given

@@ -1584,9 +1584,9 @@ namespace TouchPoint.ViewModels
                     this.HoldDevice = device;
                     var pulseOxService = await device.GetServiceAsync(DeviceConstants.AndesFit.PO_serviceGuid);
 
-                    var bpMonitorCharacteristic = await pulseOxService.GetCharacteristicAsync(DeviceConstants.AndesFit.PO_CharacteristicGuid);
+                    var poCharacteristic = await pulseOxService.GetCharacteristicAsync(DeviceConstants.AndesFit.PO_CharacteristicGuid);
 
-                    this.Characteristic = bpMonitorCharacteristic;
+                    this.Characteristic = poCharacteristic;
 
                     this.Characteristic.ValueUpdated += AndesFitPOReadIn;
 
@@ -1747,9 +1747,9 @@ namespace TouchPoint.ViewModels
                 {
                     this.HoldDevice = device;
                     this.valueIn = false;
-                    var aNdInfoService = await device.GetServiceAsync(DeviceConstants.AND.BP_Service_BloodPressure);
+                    var bpService = await device.GetServiceAsync(DeviceConstants.AND.BP_Service_BloodPressure);
 
-                    var dateTimeCharacteristic = await aNdInfoService.GetCharacteristicAsync(DeviceConstants.AND.BP_Characteristic_DateTime);
+                    var dateTimeCharacteristic = await bpService.GetCharacteristicAsync(DeviceConstants.AND.BP_Characteristic_DateTime);
 
                     //Needed to Register With Device To Get Read Value
                     await dateTimeCharacteristic.ReadAsync();
@@ -1762,7 +1762,7 @@ namespace TouchPoint.ViewModels
                     // DateTime.Now.
                     await dateTimeCharacteristic.WriteAsync(timeNow);
 
-                    var bpMonitorCharacteristic = await aNdInfoService.GetCharacteristicAsync(DeviceConstants.AND.BP_Characteristic_BloodPressureMeasurement);
+                    var bpMonitorCharacteristic = await bpService.GetCharacteristicAsync(DeviceConstants.AND.BP_Characteristic_BloodPressureMeasurement);
 
                     this.Characteristic = bpMonitorCharacteristic;
 
@@ -1891,9 +1891,9 @@ namespace TouchPoint.ViewModels
                     // frame timestamp against DateTime.Now.
                     await dateTimeCharacteristic.WriteAsync(timeNow);
 
-                    var bpMonitorCharacteristic = await customService.GetCharacteristicAsync(DeviceConstants.AND.WT_Characteristic_Custom_Measurement);
+                    var weightCharacteristic = await customService.GetCharacteristicAsync(DeviceConstants.AND.WT_Characteristic_Custom_Measurement);
 
-                    this.Characteristic = bpMonitorCharacteristic;
+                    this.Characteristic = weightCharacteristic;
 
 
                     // As for blood pressure, a characteristic without notify support leaves the
@@ -2391,13 +2391,13 @@ namespace TouchPoint.ViewModels
                     //Set Up For Actual Reading
                     var getReeading = await device.GetServiceAsync(DeviceConstants.OhCare.BG_Test_2);
 
-                    var getChar = await getReeading.GetCharacteristicAsync(DeviceConstants.OhCare.BG_Write_Characteristic);
+                    var requestCharacteristic = await getReeading.GetCharacteristicAsync(DeviceConstants.OhCare.BG_Write_Characteristic);
 
-                    var bpService = await device.GetServiceAsync(DeviceConstants.OhCare.BG_Test_1);
+                    var glucoseService = await device.GetServiceAsync(DeviceConstants.OhCare.BG_Test_1);
 
-                    var bpMonitorCharacteristic = await bpService.GetCharacteristicAsync(DeviceConstants.OhCare.BG_Characteristic_BloodGlucoseMeasurement);
+                    var glucoseCharacteristic = await glucoseService.GetCharacteristicAsync(DeviceConstants.OhCare.BG_Characteristic_BloodGlucoseMeasurement);
 
-                    this.Characteristic = bpMonitorCharacteristic;
+                    this.Characteristic = glucoseCharacteristic;
 
                     this.Characteristic.ValueUpdated += OhCareBGReadIn;
 
@@ -2406,7 +2406,7 @@ namespace TouchPoint.ViewModels
 
                     // The request is written only after notifications are on, so reply frames
                     // cannot arrive before a handler is listening.
-                    await getChar.WriteAsync(DeviceConstants.OhCaregetReadings());
+                    await requestCharacteristic.WriteAsync(DeviceConstants.OhCaregetReadings());
                 }
                 else
                 {

@@ -235,7 +235,7 @@ namespace TouchPoint.ViewModels
 
 
         //Event Handler To Pass Reading Out
-        public event EventHandler<ReadEventArgs> PassReading = (b, e) => { };
+        public event EventHandler<ReadEventArgs> PassReading = (sender, e) => { };
 
 
         /// <summary>
@@ -721,12 +721,12 @@ namespace TouchPoint.ViewModels
             // recording. SurveyRead is always 1.
             ReadService.PassReading -= OutputReading;
             await StopMonitoringDevice();
-            NavigationParameters p = new NavigationParameters()
+            NavigationParameters navigationParameters = new NavigationParameters()
             {
                 {"ReadingTaken", success},
                 {"SurveyRead", 1 }
             };
-            await NavigationService.GoBackAsync(p);
+            await NavigationService.GoBackAsync(navigationParameters);
         }
 
         //Start Reading
@@ -1356,43 +1356,43 @@ namespace TouchPoint.ViewModels
             var results = await localDbContext.PairedDevices.ToListAsync();
             PairedDevices = results;
 
-            for(int a=0;a<PairedDevices.Count;a++)
+            for(int i=0;i<PairedDevices.Count;i++)
             {
-                if(PairedDevices[a].Type == "PO")
+                if(PairedDevices[i].Type == "PO")
                 {
-                    PulseOxDevice = PairedDevices[a];
+                    PulseOxDevice = PairedDevices[i];
                     if(type == 1)
                     {
                         this.ReadDevice = PulseOxDevice;
                     }
                 }
-                if (PairedDevices[a].Type == "WT")
+                if (PairedDevices[i].Type == "WT")
                 {
-                    WeightScaleDevice = PairedDevices[a];
+                    WeightScaleDevice = PairedDevices[i];
                     if (type == 2)
                     {
                         this.ReadDevice = WeightScaleDevice;
                     }
                 }
-                if (PairedDevices[a].Type == "BP")
+                if (PairedDevices[i].Type == "BP")
                 {
-                    BloodPressureDevice = PairedDevices[a];
+                    BloodPressureDevice = PairedDevices[i];
                     if (type == 3)
                     {
                         this.ReadDevice = BloodPressureDevice;
                     }
                 }
-                if (PairedDevices[a].Type == "BG")
+                if (PairedDevices[i].Type == "BG")
                 {
-                    GlucometerDevice = PairedDevices[a];
+                    GlucometerDevice = PairedDevices[i];
                     if (type == 4)
                     {
                         this.ReadDevice = GlucometerDevice;
                     }
                 }
-                if (PairedDevices[a].Type == "T")
+                if (PairedDevices[i].Type == "T")
                 {
-                    TemperatureDevice = PairedDevices[a];
+                    TemperatureDevice = PairedDevices[i];
                     if (type == 5)
                     {
                         this.ReadDevice = TemperatureDevice;
@@ -1730,11 +1730,11 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "JumperPoReadIn", "");
                 TimeCheck.Stop();
                 this.Characteristic.ValueUpdated -= JumperPOReadIn;
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "My Oximeter";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "My Oximeter";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -1860,11 +1860,11 @@ namespace TouchPoint.ViewModels
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "ANDBPReadIn", "Device Connection");
                 this.Characteristic.ValueUpdated -= ANDBPReadIn;
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "A&D_UA-651BLE";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "A&D_UA-651BLE";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -1970,11 +1970,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "ANDWTReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "A&D_UC-352BLE";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "A&D_UC-352BLE";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2079,11 +2079,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthBPReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "A&D_UA-651BLE";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "A&D_UA-651BLE";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2180,11 +2180,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthBPReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "A&D_UC-352BLE";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "A&D_UC-352BLE";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2275,11 +2275,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthPOReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "A&D_UC-352BLE";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "A&D_UC-352BLE";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2332,18 +2332,18 @@ namespace TouchPoint.ViewModels
             {
                 var bytesIn = args.Characteristic.Value;
                 var stringValue = BitConverter.ToString(bytesIn);
-                byte flag = bytesIn[0];
-                ushort val = BitConverter.ToUInt16(bytesIn, 1);
+                byte flags = bytesIn[0];
+                ushort rawTemperature = BitConverter.ToUInt16(bytesIn, 1);
                 double temp;
                 // Raw values above 500 are taken as tenths and the rest as whole units. For
                 // example, 986 gives 98.6 and 37 gives 37.
-                if(val > 500)
+                if(rawTemperature > 500)
                 {
-                    temp = val / 10.0;
+                    temp = rawTemperature / 10.0;
                 }
                 else
                 {
-                    temp = (double)val;
+                    temp = (double)rawTemperature;
                 }
                 int year = bytesIn[5] | (bytesIn[6] << 8);
                 byte month = bytesIn[7];
@@ -2369,11 +2369,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthTempReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "TS42B";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "TS42B";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2458,11 +2458,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "OhCareBGReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "Medical";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "Medical";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2540,10 +2540,10 @@ namespace TouchPoint.ViewModels
                         HoldData.OxygenLevel = value[7];
                         HoldData.ReadingInputType = ReadingInputType.Device;
                         this.Characteristic.ValueUpdated -= NoninPOReadIn;
-                        ReadEventArgs args2 = new ReadEventArgs(HoldData);
-                        args2.Success = true;
-                        args2.DeviceReadSource = "Nonin3230_";
-                        ReadCompleteLocal(args2);
+                        ReadEventArgs readArgs = new ReadEventArgs(HoldData);
+                        readArgs.Success = true;
+                        readArgs.DeviceReadSource = "Nonin3230_";
+                        ReadCompleteLocal(readArgs);
                     }
                 }
             }
@@ -2551,11 +2551,11 @@ namespace TouchPoint.ViewModels
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "NoninPOReadIn", "");
                 this.Characteristic.ValueUpdated -= NoninPOReadIn;
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "Nonin3230_";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "Nonin3230_";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2629,11 +2629,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "JumperWTReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "JPD Scale";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "JPD Scale";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2697,11 +2697,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "JumperBPReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "JPD-HA120";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "JPD-HA120";
+                ReadCompleteLocal(failArgs);
             }
         }
 
@@ -2750,12 +2750,12 @@ namespace TouchPoint.ViewModels
                 // which is 37.00 °C and is shown as 98.6. A frame shorter than 4 bytes throws and
                 // is reported as a failed read. Every frame that parses is reported; no gate
                 // applies.
-                int value = int.Parse(hexString.Substring(4, 4), System.Globalization.NumberStyles.HexNumber);
-                var val = (float)value / 100;
-                var value2 = Math.Round(((val * 9d / 5d) + 32d), 1);
+                int hundredthsCelsius = int.Parse(hexString.Substring(4, 4), System.Globalization.NumberStyles.HexNumber);
+                var celsius = (float)hundredthsCelsius / 100;
+                var fahrenheit = Math.Round(((celsius * 9d / 5d) + 32d), 1);
                 ReadEventArgs HoldData = new ReadEventArgs(new TemperatureReading
                 {
-                    Temperature = value2,
+                    Temperature = fahrenheit,
                     ReadingInputType = ReadingInputType.Device
                 });
                 HoldData.Success = true;
@@ -2765,11 +2765,11 @@ namespace TouchPoint.ViewModels
             catch (Exception ex)
             {
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "JumperTReadIn", "");
-                ReadEventArgs args2 = new ReadEventArgs(null);
-                args2.Success = false;
-                args2.Message = ex.Message.ToString();
-                args2.DeviceReadSource = "My Thermometer";
-                ReadCompleteLocal(args2);
+                ReadEventArgs failArgs = new ReadEventArgs(null);
+                failArgs.Success = false;
+                failArgs.Message = ex.Message.ToString();
+                failArgs.DeviceReadSource = "My Thermometer";
+                ReadCompleteLocal(failArgs);
             }
         }
     }

@@ -1607,7 +1607,7 @@ namespace TouchPoint.ViewModels
                 this.Characteristic?.ValueUpdated -= AndesFitPOReadIn;
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "Medical";
                 ReadCompleteLocal(args);
             }
@@ -1648,7 +1648,7 @@ namespace TouchPoint.ViewModels
                 this.Characteristic.ValueUpdated -= AndesFitPOReadIn;
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "Medical";
                 ReadCompleteLocal(failArgs);
             }
@@ -1696,7 +1696,7 @@ namespace TouchPoint.ViewModels
                 this.Characteristic?.ValueUpdated -= JumperPOReadIn;
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "My Oximeter";
                 ReadCompleteLocal(args);
             }
@@ -1732,7 +1732,7 @@ namespace TouchPoint.ViewModels
                 this.Characteristic.ValueUpdated -= JumperPOReadIn;
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "My Oximeter";
                 ReadCompleteLocal(failArgs);
             }
@@ -1802,7 +1802,7 @@ namespace TouchPoint.ViewModels
                 this.Characteristic?.ValueUpdated -= ANDBPReadIn;
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "A&D_UA-651BLE";
                 ReadCompleteLocal(args);
             }
@@ -1862,7 +1862,7 @@ namespace TouchPoint.ViewModels
                 this.Characteristic.ValueUpdated -= ANDBPReadIn;
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "A&D_UA-651BLE";
                 ReadCompleteLocal(failArgs);
             }
@@ -1924,7 +1924,7 @@ namespace TouchPoint.ViewModels
                 _ = adapter.ConnectedDevices;
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(args);
             }
@@ -1972,7 +1972,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "ANDWTReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(failArgs);
             }
@@ -2033,7 +2033,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthBPRead", "");
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "A&D_UA-651BLE";
                 ReadCompleteLocal(args);
             }
@@ -2081,7 +2081,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthBPReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "A&D_UA-651BLE";
                 ReadCompleteLocal(failArgs);
             }
@@ -2139,7 +2139,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthWTRead", "");
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "51-102";
                 ReadCompleteLocal(args);
             }
@@ -2182,7 +2182,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthBPReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(failArgs);
             }
@@ -2236,7 +2236,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthPORead", "");
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "MD300CI218";
                 ReadCompleteLocal(args);
             }
@@ -2277,7 +2277,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthPOReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(failArgs);
             }
@@ -2320,7 +2320,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthTempRead", "");
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "TS42B";
                 ReadCompleteLocal(args);
             }
@@ -2343,7 +2343,7 @@ namespace TouchPoint.ViewModels
                 }
                 else
                 {
-                    temp = (double)rawTemperature;
+                    temp = rawTemperature;
                 }
                 int year = bytesIn[5] | (bytesIn[6] << 8);
                 byte month = bytesIn[7];
@@ -2371,7 +2371,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "IndieHealthTempReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "TS42B";
                 ReadCompleteLocal(failArgs);
             }
@@ -2428,7 +2428,7 @@ namespace TouchPoint.ViewModels
                 _ = adapter.ConnectedDevices;
                 ReadEventArgs args = new ReadEventArgs(null);
                 args.Success = false;
-                args.Message = ex.Message.ToString();
+                args.Message = ex.Message;
                 args.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(args);
             }
@@ -2460,7 +2460,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "OhCareBGReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "Medical";
                 ReadCompleteLocal(failArgs);
             }
@@ -2553,7 +2553,7 @@ namespace TouchPoint.ViewModels
                 this.Characteristic.ValueUpdated -= NoninPOReadIn;
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "Nonin3230_";
                 ReadCompleteLocal(failArgs);
             }
@@ -2619,7 +2619,7 @@ namespace TouchPoint.ViewModels
                     ReadEventArgs HoldData = new ReadEventArgs(new WeightScaleReading
                     {
                         ReadingInputType = ReadingInputType.Device,
-                        Weight = ((double)weight / 100)
+                        Weight = (weight / 100)
                     });
                     HoldData.Success = true;
                     HoldData.DeviceReadSource = "JPD Scale";
@@ -2631,7 +2631,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "JumperWTReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "JPD Scale";
                 ReadCompleteLocal(failArgs);
             }
@@ -2699,7 +2699,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "JumperBPReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "JPD-HA120";
                 ReadCompleteLocal(failArgs);
             }
@@ -2767,7 +2767,7 @@ namespace TouchPoint.ViewModels
                 ErrorReportService.SendGeneralErrorAsync(ex, "RecordVitals", "JumperTReadIn", "");
                 ReadEventArgs failArgs = new ReadEventArgs(null);
                 failArgs.Success = false;
-                failArgs.Message = ex.Message.ToString();
+                failArgs.Message = ex.Message;
                 failArgs.DeviceReadSource = "My Thermometer";
                 ReadCompleteLocal(failArgs);
             }

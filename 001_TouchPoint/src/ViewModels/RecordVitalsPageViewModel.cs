@@ -1353,8 +1353,7 @@ namespace TouchPoint.ViewModels
             // Type codes map to read types: PO=1, WT=2, BP=3, BG=4, T=5. When several paired
             // devices share a type, the last one in the list wins. Read type 0, or a type with no
             // paired device, leaves ReadDevice unchanged.
-            var results = await localDbContext.PairedDevices.ToListAsync();
-            PairedDevices = results;
+            PairedDevices = await localDbContext.PairedDevices.ToListAsync();
 
             for(int i=0;i<PairedDevices.Count;i++)
             {

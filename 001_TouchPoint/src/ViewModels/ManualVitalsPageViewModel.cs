@@ -462,9 +462,9 @@ namespace TouchPoint.ViewModels
                 {
                     // The reading has exactly one concrete type, so at most one of these blocks
                     // runs.
-                    if (reading as PulseOxReading is PulseOxReading tempPulseOx)
+                    if (reading as PulseOxReading is PulseOxReading pulseOxReading)
                     {
-                        localDbContext.PulseOxReadings.Add(tempPulseOx);
+                        localDbContext.PulseOxReadings.Add(pulseOxReading);
                         await localDbContext.SaveChangesAsync();
                         var response = await CRService.Add(reading);
 
@@ -479,9 +479,9 @@ namespace TouchPoint.ViewModels
                         await NavigationService.GoBackAsync();
                     }
 
-                    if (reading as WeightScaleReading is WeightScaleReading weightOx)
+                    if (reading as WeightScaleReading is WeightScaleReading weightReading)
                     {
-                        localDbContext.WeightScaleReadings.Add(weightOx);
+                        localDbContext.WeightScaleReadings.Add(weightReading);
                         await localDbContext.SaveChangesAsync();
                         var response = await CRService.Add(reading);
 
@@ -509,9 +509,9 @@ namespace TouchPoint.ViewModels
                         await NavigationService.GoBackAsync();
                     }
 
-                    if (reading as BloodGlucoseReading is BloodGlucoseReading bgTemp)
+                    if (reading as BloodGlucoseReading is BloodGlucoseReading glucoseReading)
                     {
-                        localDbContext.BloodGlucoseReadings.Add(bgTemp);
+                        localDbContext.BloodGlucoseReadings.Add(glucoseReading);
                         await localDbContext.SaveChangesAsync();
                         var response = await CRService.Add(reading);
 

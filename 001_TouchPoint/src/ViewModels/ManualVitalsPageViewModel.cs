@@ -462,7 +462,7 @@ namespace TouchPoint.ViewModels
                 {
                     // The reading has exactly one concrete type, so at most one of these blocks
                     // runs.
-                    if (reading as PulseOxReading is PulseOxReading pulseOxReading)
+                    if (reading is PulseOxReading pulseOxReading)
                     {
                         localDbContext.PulseOxReadings.Add(pulseOxReading);
                         await localDbContext.SaveChangesAsync();
@@ -479,7 +479,7 @@ namespace TouchPoint.ViewModels
                         await NavigationService.GoBackAsync();
                     }
 
-                    if (reading as WeightScaleReading is WeightScaleReading weightReading)
+                    if (reading is WeightScaleReading weightReading)
                     {
                         localDbContext.WeightScaleReadings.Add(weightReading);
                         await localDbContext.SaveChangesAsync();
@@ -494,7 +494,7 @@ namespace TouchPoint.ViewModels
                         await NavigationService.GoBackAsync();
                     }
 
-                    if (reading as BloodPressureReading is BloodPressureReading bp)
+                    if (reading is BloodPressureReading bp)
                     {
                         localDbContext.BloodPRessureReadings.Add(bp);
                         await localDbContext.SaveChangesAsync();
@@ -509,7 +509,7 @@ namespace TouchPoint.ViewModels
                         await NavigationService.GoBackAsync();
                     }
 
-                    if (reading as BloodGlucoseReading is BloodGlucoseReading glucoseReading)
+                    if (reading is BloodGlucoseReading glucoseReading)
                     {
                         localDbContext.BloodGlucoseReadings.Add(glucoseReading);
                         await localDbContext.SaveChangesAsync();
@@ -524,7 +524,7 @@ namespace TouchPoint.ViewModels
                         await NavigationService.GoBackAsync();
                     }
 
-                    if (reading as TemperatureReading is TemperatureReading tempReading)
+                    if (reading is TemperatureReading tempReading)
                     {
                         localDbContext.TemperatureReadings.Add(tempReading);
                         await localDbContext.SaveChangesAsync();
@@ -558,7 +558,7 @@ namespace TouchPoint.ViewModels
         {
             bool result = false;
 
-            if(reading as PulseOxReading is PulseOxReading || reading as BloodPressureReading is BloodPressureReading)
+            if(reading is PulseOxReading || reading is BloodPressureReading)
             {
                 // This is an exact comparison with 0, so negative numbers pass this check.
                 if (A2Text != 0 && B2Text != 0)
@@ -567,8 +567,8 @@ namespace TouchPoint.ViewModels
                 }
             }
             else
-            if (reading as WeightScaleReading is WeightScaleReading || reading as TemperatureReading is TemperatureReading ||
-                reading as BloodGlucoseReading is BloodGlucoseReading)
+            if (reading is WeightScaleReading || reading is TemperatureReading ||
+                reading is BloodGlucoseReading)
             {
                 if (A2Text != 0)
                 {

@@ -734,7 +734,7 @@ namespace TouchPoint.ViewModels
                     {
                         case 1:
                             //numeric, set value to answer
-                            CurrentQuestionResult.result_value = NumericQuestionAnswer.ToString();
+                            CurrentQuestionResult.result_value = NumericQuestionAnswer;
                             break;
                         case 2:
                             //10 to 1, set value to answer
@@ -742,7 +742,7 @@ namespace TouchPoint.ViewModels
                             break;
                         case 4:
                             //text, set value to answer
-                            CurrentQuestionResult.result_value = TextQuestionAnswer.ToString();
+                            CurrentQuestionResult.result_value = TextQuestionAnswer;
                             break;
                         case 6:
                             //MCSS answer, set value to answer
@@ -750,7 +750,7 @@ namespace TouchPoint.ViewModels
                             break;
                         case 8:
                             //Statement, set value to answer
-                            CurrentQuestionResult.result_value = StatementQuestionAnswer.ToString();
+                            CurrentQuestionResult.result_value = StatementQuestionAnswer;
                             break;
                         case 9:
                             //MSMS answer, set value to answer
@@ -930,7 +930,7 @@ namespace TouchPoint.ViewModels
             Match match = regex.Match(question.question_html);
             // Match.Value is "" when there is no link, and an empty videoUrl hides the video
             // button.
-            videoUrl = match.Value.ToString();
+            videoUrl = match.Value;
 
             if(videoUrl != "" && videoUrl != null)
             {

@@ -533,12 +533,12 @@ namespace TouchPoint.ViewModels
         public override async void OnNavigatedTo(INavigationParameters parameters)
         {
             base.OnNavigatedTo(parameters);
-            string thisPatient = await SecureStorage.GetAsync("patient_id");
-            PatientID = int.Parse(thisPatient);
-            thisPatient = await SecureStorage.GetAsync("provider_id");
-            ProviderID = int.Parse(thisPatient);
-            thisPatient = await SecureStorage.GetAsync("app_id");
-            DeviceID = thisPatient;
+            string storedValue = await SecureStorage.GetAsync("patient_id");
+            PatientID = int.Parse(storedValue);
+            storedValue = await SecureStorage.GetAsync("provider_id");
+            ProviderID = int.Parse(storedValue);
+            storedValue = await SecureStorage.GetAsync("app_id");
+            DeviceID = storedValue;
             await Task.Yield();
             await CheckConnectivityStatus();
             // The subscriber and message strings here must match the Unsubscribe call in
@@ -709,10 +709,10 @@ namespace TouchPoint.ViewModels
                 if (hold.type == PushNotificationTypes.survey)
                 {
                     int schedId = hold.surveyID;
-                    NavigationParameters temp = new NavigationParameters();
+                    NavigationParameters surveyParams = new NavigationParameters();
                     // The notification's surveyID is passed under the key "SchedId".
-                    temp.Add("SchedId", schedId);
-                    await NavigationService.NavigateAsync("SurveyPage", temp);
+                    surveyParams.Add("SchedId", schedId);
+                    await NavigationService.NavigateAsync("SurveyPage", surveyParams);
                 }
                 else if (hold.type == PushNotificationTypes.video)
                 {
@@ -722,25 +722,25 @@ namespace TouchPoint.ViewModels
                     int vidlink = int.Parse(System.Text.RegularExpressions.Regex.Match(hold.VidLink, @"\d+").Value);
                     if (vidlink > 0)
                     {
-                        TokBoxVidSession temp = await CRService.VideoChatSubscribe(vidlink);
+                        TokBoxVidSession tokSession = await CRService.VideoChatSubscribe(vidlink);
                         // An error_code of 0 means the subscription returned a token and session.
                         // Any other code drops the request without a message.
-                        if (temp.error_code == 0)
+                        if (tokSession.error_code == 0)
                         {
                             // The key, token and session must all be set before TryStartSession.
                             // The video page is opened only if the session starts.
                             CrossOpenTok.Current.ApiKey = "YOUR_OPENTOK_API_KEY";
-                            CrossOpenTok.Current.UserToken = temp.vidToken;
-                            CrossOpenTok.Current.SessionId = temp.vidSession;
+                            CrossOpenTok.Current.UserToken = tokSession.vidToken;
+                            CrossOpenTok.Current.SessionId = tokSession.vidSession;
                             if (!CrossOpenTok.Current.TryStartSession())
                             {
                                 await pageDialogService.DisplayAlertAsync("Error launching session", "Could Not start Video Session", "Ok");
                             }
                             else
                             {
-                                NavigationParameters p = new NavigationParameters();
-                                p.Add("SessionID", temp.vidSession);
-                                await NavigationService.NavigateAsync("VideoChatPage", p);
+                                NavigationParameters videoParams = new NavigationParameters();
+                                videoParams.Add("SessionID", tokSession.vidSession);
+                                await NavigationService.NavigateAsync("VideoChatPage", videoParams);
                             }
                         }
                     }

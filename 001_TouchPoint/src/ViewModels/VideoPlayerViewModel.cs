@@ -85,9 +85,9 @@ namespace TouchPoint.ViewModels
                     dynamic json = Newtonsoft.Json.Linq.JObject.Parse(response);
                     var etag = json["items"]["etag"];
                     var decoded = WebUtility.HtmlDecode(HttpUtility.ParseQueryString(response)["player_response"]);
-                    dynamic json2 = Newtonsoft.Json.Linq.JObject.Parse(decoded);
+                    dynamic playerResponse = Newtonsoft.Json.Linq.JObject.Parse(decoded);
 
-                    var streams = json2["streamingData"];
+                    var streams = playerResponse["streamingData"];
                     var url = streams["formats"][0]["url"];
 
                     return (string)url;

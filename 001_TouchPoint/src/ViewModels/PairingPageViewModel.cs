@@ -1314,7 +1314,7 @@ namespace TouchPoint.ViewModels
                     byte[] Setdate = DeviceConstants.setDateTimeIndie();
                     await dateTimeCharacteristic.WriteAsync(Setdate);
 
-                    IService bpservice = await device.GetServiceAsync(DeviceConstants.IndieHealth.PO_Service_PulseOximeter);
+                    IService poservice = await device.GetServiceAsync(DeviceConstants.IndieHealth.PO_Service_PulseOximeter);
 
                     //Set Pairing Success Data to Send Back...
                     ResponseEventArgs arg = new ResponseEventArgs(
@@ -1361,9 +1361,9 @@ namespace TouchPoint.ViewModels
                     //Needed to Stop Device when Task is Done...
                     HoldDevice = device;
 
-                    IService bpservice = await device.GetServiceAsync(DeviceConstants.IndieHealth.T_Service_HealthThermometer);
+                    IService tempservice = await device.GetServiceAsync(DeviceConstants.IndieHealth.T_Service_HealthThermometer);
 
-                    ICharacteristic characteristic = await bpservice.GetCharacteristicAsync(DeviceConstants.IndieHealth.T_Characteristic_TempMeasurement);
+                    ICharacteristic characteristic = await tempservice.GetCharacteristicAsync(DeviceConstants.IndieHealth.T_Characteristic_TempMeasurement);
 
                     //Set Pairing Success Data to Send Back...
                     ResponseEventArgs arg = new ResponseEventArgs(

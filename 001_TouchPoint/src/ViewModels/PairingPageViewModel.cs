@@ -826,7 +826,7 @@ namespace TouchPoint.ViewModels
                 catch (Exception ex)
                 {
                     ErrorReportService.SendGeneralErrorAsync(ex, "PairingPage", "PairComplete", "");
-                    Console.WriteLine(ex.Message.ToString());
+                    Console.WriteLine(ex.Message);
                 }
             }
         }

@@ -547,9 +547,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "Andes Fit Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the AndesFit PulseOx.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 
@@ -587,9 +587,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "Jumper Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the Jumper PulseOx.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 
@@ -634,9 +634,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "A&D Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the A&D Blood Pressure Cuff.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 
@@ -673,9 +673,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "A&D Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the A&D Weight Scale.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 
@@ -713,9 +713,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "Nonin PO Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the Nonin PulseOx.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 
@@ -758,9 +758,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "Indie Health Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the AndesFit PulseOx.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 
@@ -802,9 +802,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "Indie Health Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the Indie Health Weight Scale.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 
@@ -842,9 +842,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "Indie Health Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the Indie Health PulseOx.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 
@@ -879,9 +879,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "Indie Health Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the Indie Health Thermometer.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
         /// <summary>
@@ -915,9 +915,9 @@ namespace TouchPoint.Services
                 PairResponse.Title = "Oh'Care Lite Pairing Error!";
                 PairResponse.Message = "An error occurred while trying to pair the Oh'Care Lite Blood Glucometer.  Please Try again.";
 
-                ResponseEventArgs ex = new ResponseEventArgs(PairResponse);
+                ResponseEventArgs args = new ResponseEventArgs(PairResponse);
 
-                PairComplete(ex);
+                PairComplete(args);
             }
         }
 

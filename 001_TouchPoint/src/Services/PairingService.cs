@@ -519,8 +519,7 @@ namespace TouchPoint.Services
                 // A missing service or characteristic ends in the catch block, either as a thrown
                 // exception or when the null result is used.
                 var service = await device.GetServiceAsync(DeviceConstants.AndesFit.PO_serviceGuid);
-                var characteristic = await service.GetCharacteristicAsync(DeviceConstants.AndesFit.PO_CharacteristicGuid);
-                Characteristic = characteristic;
+                Characteristic = await service.GetCharacteristicAsync(DeviceConstants.AndesFit.PO_CharacteristicGuid);
 
                 if (Characteristic.CanUpdate)
                 {
@@ -562,8 +561,7 @@ namespace TouchPoint.Services
             {
                 HoldDevice = device;
                 var service = await device.GetServiceAsync(DeviceConstants.Jumper.PO_serviceGuid);
-                var characteristic = await service.GetCharacteristicAsync(DeviceConstants.Jumper.PO_CharacteristicGuid);
-                Characteristic = characteristic;
+                Characteristic = await service.GetCharacteristicAsync(DeviceConstants.Jumper.PO_CharacteristicGuid);
 
                 if (Characteristic.CanUpdate)
                 {
@@ -688,8 +686,7 @@ namespace TouchPoint.Services
             {
                 HoldDevice = device;
                 var service = await device.GetServiceAsync(DeviceConstants.Nonin.PO_Service_Custom_PulseOx);
-                var characteristic = await service.GetCharacteristicAsync(DeviceConstants.Nonin.PO_Characteristic_Custom_Measurement);
-                Characteristic = characteristic;
+                Characteristic = await service.GetCharacteristicAsync(DeviceConstants.Nonin.PO_Characteristic_Custom_Measurement);
 
                 if (Characteristic.CanUpdate)
                 {
@@ -737,8 +734,7 @@ namespace TouchPoint.Services
 
                 var Ind_BP_service = await device.GetServiceAsync(DeviceConstants.IndieHealth.BP_Service_BloodPressure);
 
-                var characteristic = await Ind_BP_service.GetCharacteristicAsync(DeviceConstants.IndieHealth.BP_Characteristic_BloodPressureMeasurement);
-                Characteristic = characteristic;
+                Characteristic = await Ind_BP_service.GetCharacteristicAsync(DeviceConstants.IndieHealth.BP_Characteristic_BloodPressureMeasurement);
 
                 PairReadResponse response = new PairReadResponse
                 {
@@ -781,8 +777,7 @@ namespace TouchPoint.Services
 
                 var Ind_WT_service = await device.GetServiceAsync(DeviceConstants.IndieHealth.WT_Service_Weight);
 
-                var characteristic = await Ind_WT_service.GetCharacteristicAsync(DeviceConstants.IndieHealth.WT_Characteristic_Measurement);
-                Characteristic = characteristic;
+                Characteristic = await Ind_WT_service.GetCharacteristicAsync(DeviceConstants.IndieHealth.WT_Characteristic_Measurement);
 
                 PairReadResponse response = new PairReadResponse
                 {

@@ -211,7 +211,6 @@ namespace TouchPoint.Services
         public async void PairComplete(ResponseEventArgs responseEvent)
         {
             BioDeviceRequest BioDevice = new BioDeviceRequest();
-            JALTETORResponse response = new JALTETORResponse();
 
             // A failed pairing goes to the default case, like the placeholder profile 0.
             switch (responseEvent.ResponseDetails.Success ? PairDevice.ProfileNumber : 0)

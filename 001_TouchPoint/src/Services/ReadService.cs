@@ -579,7 +579,7 @@ namespace TouchPoint.Services
                 Characteristic?.ValueUpdated -= AndesFitPOReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "Medical";
                 ReadCompleteLocal(temp);
             }
@@ -622,7 +622,7 @@ namespace TouchPoint.Services
                 Characteristic.ValueUpdated -= AndesFitPOReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "Medical";
                 ReadCompleteLocal(temp);
             }
@@ -665,7 +665,7 @@ namespace TouchPoint.Services
                 Characteristic?.ValueUpdated -= ANDBPReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UA-651BLE";
                 ReadCompleteLocal(temp);
             }
@@ -698,7 +698,7 @@ namespace TouchPoint.Services
                     TimeSpan spread = new TimeSpan(0, 2, 0);
                     // A month or day of 0 or any other out-of-range field makes this constructor
                     // throw ArgumentOutOfRangeException, which is reported as a failed read.
-                    DateTime readingTime = new DateTime(year, (int)month, (int)day, (int)hour, (int)minute, (int)seconds);
+                    DateTime readingTime = new DateTime(year, month, day, hour, minute, seconds);
                     // The timestamp must fall strictly inside a two-minute window around the
                     // phone's current time. For example, a reading stamped 10:00:00 is taken only
                     // while DateTime.Now is after 09:58:00 and before 10:02:00. A systolic or
@@ -724,7 +724,7 @@ namespace TouchPoint.Services
                 Characteristic.ValueUpdated -= ANDBPReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UA-651BLE";
                 ReadCompleteLocal(temp);
             }
@@ -758,7 +758,7 @@ namespace TouchPoint.Services
                 var tempAdapter = adapter.ConnectedDevices;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(temp);
             }
@@ -779,7 +779,7 @@ namespace TouchPoint.Services
                 byte hour = value[7];
                 byte minute = value[8];
                 byte seconds = value[9];
-                DateTime readingTime = new DateTime(year, (int)month, (int)day, (int)hour, (int)minute, (int)seconds);
+                DateTime readingTime = new DateTime(year, month, day, hour, minute, seconds);
                 DateTime reading = DateTime.Now;
                 TimeSpan spread = new TimeSpan(0, 2, 0);
                 // Same strict two-minute window around the phone's clock as the A&D cuff. Readings
@@ -803,7 +803,7 @@ namespace TouchPoint.Services
             {
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(temp);
             }
@@ -839,7 +839,7 @@ namespace TouchPoint.Services
             {
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UA-651BLE";
                 ReadCompleteLocal(temp);
             }
@@ -862,7 +862,7 @@ namespace TouchPoint.Services
                 byte hour = value[11];
                 byte minute = value[12];
                 byte seconds = value[13];
-                DateTime readingTime = new DateTime(year, (int)month, (int)day, (int)hour, (int)minute, (int)seconds);
+                DateTime readingTime = new DateTime(year, month, day, hour, minute, seconds);
                 DateTime reading = DateTime.Now;
                 TimeSpan spread = new TimeSpan(0, 2, 0);
                 // && binds tighter than ||, so this accepts a timestamp within two minutes of
@@ -886,7 +886,7 @@ namespace TouchPoint.Services
             {
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UA-651BLE";
                 ReadCompleteLocal(temp);
             }
@@ -918,7 +918,7 @@ namespace TouchPoint.Services
             {
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "51-102";
                 ReadCompleteLocal(temp);
             }
@@ -932,14 +932,14 @@ namespace TouchPoint.Services
                 var value = args.Characteristic.Value;
                 // The value is in hundredths. For example, bytes 0xB8 0x1F on a little-endian host
                 // give 8120, which becomes 81.2.
-                double weight = Convert.ToDouble(BitConverter.ToUInt16(value, 1) * 0.01);
+                double weight = BitConverter.ToUInt16(value, 1) * 0.01;
                 int year = (value[3] | value[4] << 8);
                 byte month = value[5];
                 byte day = value[6];
                 byte hour = value[7];
                 byte minute = value[8];
                 byte seconds = value[9];
-                DateTime readingTime = new DateTime(year, (int)month, (int)day, (int)hour, (int)minute, (int)seconds);
+                DateTime readingTime = new DateTime(year, month, day, hour, minute, seconds);
                 DateTime reading = DateTime.Now;
                 TimeSpan spread = new TimeSpan(0, 2, 0);
                 // Same test as the Indie Health cuff: && binds tighter than ||, so a timestamp
@@ -962,7 +962,7 @@ namespace TouchPoint.Services
             {
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(temp);
             }
@@ -993,7 +993,7 @@ namespace TouchPoint.Services
             {
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "MD300CI218";
                 ReadCompleteLocal(temp);
             }
@@ -1032,7 +1032,7 @@ namespace TouchPoint.Services
             {
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(temp);
             }
@@ -1068,7 +1068,7 @@ namespace TouchPoint.Services
                 var holdAdapter = adapter.ConnectedDevices;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "A&D_UC-352BLE";
                 ReadCompleteLocal(temp);
             }
@@ -1097,7 +1097,7 @@ namespace TouchPoint.Services
             {
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "Medical";
                 ReadCompleteLocal(temp);
             }
@@ -1129,7 +1129,7 @@ namespace TouchPoint.Services
                 Characteristic?.ValueUpdated -= NoninPOReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "Nonin3230_";
                 ReadCompleteLocal(temp);
             }
@@ -1167,7 +1167,7 @@ namespace TouchPoint.Services
                 Characteristic.ValueUpdated -= NoninPOReadIn;
                 ReadEventArgs temp = new ReadEventArgs(null);
                 temp.Success = false;
-                temp.Message = e.Message.ToString();
+                temp.Message = e.Message;
                 temp.DeviceReadSource = "Nonin3230_";
                 ReadCompleteLocal(temp);
             }

@@ -213,8 +213,8 @@ namespace TouchPoint.Services
         /// </summary>
         public async void RestartReading(object sender, Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs args)
         {
-            var holdAdapter = adapter.ConnectedDevices;
-            if (ReadActive && holdAdapter.Count < 1)
+            var connectedDevices = adapter.ConnectedDevices;
+            if (ReadActive && connectedDevices.Count < 1)
             {
                 DevRead = false;
                 ReadActive = false;
@@ -577,11 +577,11 @@ namespace TouchPoint.Services
             {
                 TimeCheck.Stop();
                 Characteristic?.ValueUpdated -= AndesFitPOReadIn;
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "Medical";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "Medical";
+                ReadCompleteLocal(result);
             }
         }
         public void AndesFitPOReadIn(object sender, Plugin.BLE.Abstractions.EventArgs.CharacteristicUpdatedEventArgs args)
@@ -609,10 +609,10 @@ namespace TouchPoint.Services
                         // Not awaited, so the reading is handed on through ReadCompleteLocal while
                         // the unsubscribe and disconnect are still running.
                         StopMonitoringDevice();
-                        ReadEventArgs temp = new ReadEventArgs(POReading);
-                        temp.Success = true;
-                        temp.DeviceReadSource = "Medical";
-                        ReadCompleteLocal(temp);
+                        ReadEventArgs result = new ReadEventArgs(POReading);
+                        result.Success = true;
+                        result.DeviceReadSource = "Medical";
+                        ReadCompleteLocal(result);
                     }
                 }
             }
@@ -620,11 +620,11 @@ namespace TouchPoint.Services
             {
                 TimeCheck.Stop();
                 Characteristic.ValueUpdated -= AndesFitPOReadIn;
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "Medical";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "Medical";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -638,14 +638,14 @@ namespace TouchPoint.Services
             {
                 HoldDevice = device;
                 valueIn = false;
-                var aNdInfoService = await device.GetServiceAsync(AND.BP_Service_BloodPressure);
-                var dateTimeCharacteristic = await aNdInfoService.GetCharacteristicAsync(AND.BP_Characteristic_DateTime);
+                var bpService = await device.GetServiceAsync(AND.BP_Service_BloodPressure);
+                var dateTimeCharacteristic = await bpService.GetCharacteristicAsync(AND.BP_Characteristic_DateTime);
                 var dateTime = await dateTimeCharacteristic.ReadAsync();
                 // The cuff's clock is set to the phone's before subscribing, because ANDBPReadIn
                 // only accepts measurements stamped within two minutes of DateTime.Now.
                 var setTime = DeviceConstants.setDateTime();
                 await dateTimeCharacteristic.WriteAsync(setTime);
-                var bpMeasurementCharacteristic = await aNdInfoService.GetCharacteristicAsync(AND.BP_Characteristic_BloodPressureMeasurement);
+                var bpMeasurementCharacteristic = await bpService.GetCharacteristicAsync(AND.BP_Characteristic_BloodPressureMeasurement);
                 Characteristic = bpMeasurementCharacteristic;
                 // If the characteristic cannot notify, no handler is attached and no failure is
                 // reported, so the read waits until something else ends it.
@@ -663,11 +663,11 @@ namespace TouchPoint.Services
             catch (Exception e)
             {
                 Characteristic?.ValueUpdated -= ANDBPReadIn;
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UA-651BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UA-651BLE";
+                ReadCompleteLocal(result);
             }
 
         }
@@ -694,7 +694,7 @@ namespace TouchPoint.Services
                     byte hour = value[11];
                     byte minute = value[12];
                     byte seconds = value[13];
-                    DateTime reading = DateTime.Now;
+                    DateTime now = DateTime.Now;
                     TimeSpan spread = new TimeSpan(0, 2, 0);
                     // A month or day of 0 or any other out-of-range field makes this constructor
                     // throw ArgumentOutOfRangeException, which is reported as a failed read.
@@ -703,7 +703,7 @@ namespace TouchPoint.Services
                     // phone's current time. For example, a reading stamped 10:00:00 is taken only
                     // while DateTime.Now is after 09:58:00 and before 10:02:00. A systolic or
                     // diastolic value of 2047 is never accepted, whatever the time.
-                    if (readingTime.Subtract(spread) < reading && reading < readingTime.Add(spread) && systolic != 2047 && diastolic != 2047)
+                    if (readingTime.Subtract(spread) < now && now < readingTime.Add(spread) && systolic != 2047 && diastolic != 2047)
                     {
                         valueIn = true;
                         BloodPressureReading BPReading = new BloodPressureReading( );
@@ -712,21 +712,21 @@ namespace TouchPoint.Services
                         BPReading.HeartRateReading = HeartRate;
                         BPReading.ReadingInputType = ReadingInputType.Device;
                         StopMonitoringDevice();
-                        ReadEventArgs temp = new ReadEventArgs(BPReading);
-                        temp.Success = true;
-                        temp.DeviceReadSource = "A&D_UA-651BLE";
-                        ReadCompleteLocal(temp);
+                        ReadEventArgs result = new ReadEventArgs(BPReading);
+                        result.Success = true;
+                        result.DeviceReadSource = "A&D_UA-651BLE";
+                        ReadCompleteLocal(result);
                     }
                 }
             }
             catch (Exception e)
             {
                 Characteristic.ValueUpdated -= ANDBPReadIn;
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UA-651BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UA-651BLE";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -756,11 +756,11 @@ namespace TouchPoint.Services
             catch (Exception e)
             {
                 var tempAdapter = adapter.ConnectedDevices;
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UC-352BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UC-352BLE";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -780,32 +780,32 @@ namespace TouchPoint.Services
                 byte minute = value[8];
                 byte seconds = value[9];
                 DateTime readingTime = new DateTime(year, month, day, hour, minute, seconds);
-                DateTime reading = DateTime.Now;
+                DateTime now = DateTime.Now;
                 TimeSpan spread = new TimeSpan(0, 2, 0);
                 // Same strict two-minute window around the phone's clock as the A&D cuff. Readings
                 // outside it are ignored and the next notification is awaited; once one is
                 // accepted, valueIn drops the rest.
-                if (valueIn == false && readingTime.Subtract(spread) < reading && reading < readingTime.Add(spread))
+                if (valueIn == false && readingTime.Subtract(spread) < now && now < readingTime.Add(spread))
                 {
                     valueIn = true;
                     WeightScaleReading WeightReading = new WeightScaleReading();
                     WeightReading.ReadingInputType = ReadingInputType.Device;
                     WeightReading.Weight = weight;
                     StopMonitoringDevice();
-                    ReadEventArgs temp = new ReadEventArgs(WeightReading);
-                    temp.Success = true;
-                    temp.DeviceReadSource = "A&D_UC-352BLE";
-                    ReadCompleteLocal(temp);
+                    ReadEventArgs result = new ReadEventArgs(WeightReading);
+                    result.Success = true;
+                    result.DeviceReadSource = "A&D_UC-352BLE";
+                    ReadCompleteLocal(result);
                 }
 
             }
             catch (Exception e)
             {
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UC-352BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UC-352BLE";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -837,11 +837,11 @@ namespace TouchPoint.Services
             }
             catch (Exception e)
             {
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UA-651BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UA-651BLE";
+                ReadCompleteLocal(result);
             }
 
         }
@@ -863,12 +863,12 @@ namespace TouchPoint.Services
                 byte minute = value[12];
                 byte seconds = value[13];
                 DateTime readingTime = new DateTime(year, month, day, hour, minute, seconds);
-                DateTime reading = DateTime.Now;
+                DateTime now = DateTime.Now;
                 TimeSpan spread = new TimeSpan(0, 2, 0);
                 // && binds tighter than ||, so this accepts a timestamp within two minutes of
                 // either the phone's current time or the device clock captured in
                 // IndieHealthBPRead/IndieHealthWTRead before it was reset. Both bounds are strict.
-                if (readingTime.Subtract(spread) < reading && reading < readingTime.Add(spread) || readingTime.Subtract(spread) < indieHealthBPTime && indieHealthBPTime < readingTime.Add(spread))
+                if (readingTime.Subtract(spread) < now && now < readingTime.Add(spread) || readingTime.Subtract(spread) < indieHealthBPTime && indieHealthBPTime < readingTime.Add(spread))
                 {
                     BloodPressureReading BPReading = new BloodPressureReading();
                     BPReading.DiastolicReading = diastolic;
@@ -876,19 +876,19 @@ namespace TouchPoint.Services
                     BPReading.HeartRateReading = heartRate;
                     BPReading.ReadingInputType = ReadingInputType.Device;
                     StopMonitoringDevice();
-                    ReadEventArgs temp = new ReadEventArgs(BPReading);
-                    temp.Success = true;
-                    temp.DeviceReadSource = "51-1490-BT";
-                    ReadCompleteLocal(temp);
+                    ReadEventArgs result = new ReadEventArgs(BPReading);
+                    result.Success = true;
+                    result.DeviceReadSource = "51-1490-BT";
+                    ReadCompleteLocal(result);
                 }
             }
             catch (Exception e)
             {
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UA-651BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UA-651BLE";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -916,11 +916,11 @@ namespace TouchPoint.Services
             }
             catch (Exception e)
             {
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "51-102";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "51-102";
+                ReadCompleteLocal(result);
             }
 
         }
@@ -940,31 +940,31 @@ namespace TouchPoint.Services
                 byte minute = value[8];
                 byte seconds = value[9];
                 DateTime readingTime = new DateTime(year, month, day, hour, minute, seconds);
-                DateTime reading = DateTime.Now;
+                DateTime now = DateTime.Now;
                 TimeSpan spread = new TimeSpan(0, 2, 0);
                 // Same test as the Indie Health cuff: && binds tighter than ||, so a timestamp
                 // within two minutes of either the current time or the device clock read before
                 // the reset is accepted. Once one is accepted, valueIn drops the rest.
-                if (valueIn == false && (readingTime.Subtract(spread) < reading && reading < readingTime.Add(spread) || readingTime.Subtract(spread) < indieHealthBPTime && indieHealthBPTime < readingTime.Add(spread)))
+                if (valueIn == false && (readingTime.Subtract(spread) < now && now < readingTime.Add(spread) || readingTime.Subtract(spread) < indieHealthBPTime && indieHealthBPTime < readingTime.Add(spread)))
                 {
                     valueIn = true;
                     WeightScaleReading WeightReading = new WeightScaleReading();
                     WeightReading.Weight = weight;
                     WeightReading.ReadingInputType = ReadingInputType.Device;
                     StopMonitoringDevice();
-                    ReadEventArgs temp = new ReadEventArgs(WeightReading);
-                    temp.Success = true;
-                    temp.DeviceReadSource = "51-102";
-                    ReadCompleteLocal(temp);
+                    ReadEventArgs result = new ReadEventArgs(WeightReading);
+                    result.Success = true;
+                    result.DeviceReadSource = "51-102";
+                    ReadCompleteLocal(result);
                 }
             }
             catch (Exception e)
             {
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UC-352BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UC-352BLE";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -991,11 +991,11 @@ namespace TouchPoint.Services
             }
             catch (Exception e)
             {
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "MD300CI218";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "MD300CI218";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -1022,19 +1022,19 @@ namespace TouchPoint.Services
                 POReading.OxygenLevel = value[1];
                 POReading.ReadingInputType = ReadingInputType.Device;
                 StopMonitoringDevice();
-                ReadEventArgs temp = new ReadEventArgs(POReading);
-                temp.Success = true;
-                temp.DeviceReadSource = "MD300CI218";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(POReading);
+                result.Success = true;
+                result.DeviceReadSource = "MD300CI218";
+                ReadCompleteLocal(result);
 
             }
             catch (Exception e)
             {
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UC-352BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UC-352BLE";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -1066,11 +1066,11 @@ namespace TouchPoint.Services
             catch (Exception e)
             {
                 var holdAdapter = adapter.ConnectedDevices;
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "A&D_UC-352BLE";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "A&D_UC-352BLE";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -1087,19 +1087,19 @@ namespace TouchPoint.Services
                     BGReading.Reading = value[14];
                     BGReading.ReadingInputType = ReadingInputType.Device;
                     StopMonitoringDevice();
-                    ReadEventArgs temp = new ReadEventArgs(BGReading);
-                    temp.Success = true;
-                    temp.DeviceReadSource = "Oh'Care Lite";
-                    ReadCompleteLocal(temp);
+                    ReadEventArgs result = new ReadEventArgs(BGReading);
+                    result.Success = true;
+                    result.DeviceReadSource = "Oh'Care Lite";
+                    ReadCompleteLocal(result);
                 }
             }
             catch (Exception e)
             {
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "Medical";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "Medical";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -1127,11 +1127,11 @@ namespace TouchPoint.Services
             catch (Exception e)
             {
                 Characteristic?.ValueUpdated -= NoninPOReadIn;
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "Nonin3230_";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "Nonin3230_";
+                ReadCompleteLocal(result);
             }
         }
 
@@ -1154,10 +1154,10 @@ namespace TouchPoint.Services
                         POReading.OxygenLevel = value[7];
                         POReading.ReadingInputType = ReadingInputType.Device;
                         StopMonitoringDevice();
-                        ReadEventArgs temp = new ReadEventArgs(POReading);
-                        temp.Success = true;
-                        temp.DeviceReadSource = "Nonin3230_";
-                        ReadCompleteLocal(temp);
+                        ReadEventArgs result = new ReadEventArgs(POReading);
+                        result.Success = true;
+                        result.DeviceReadSource = "Nonin3230_";
+                        ReadCompleteLocal(result);
                     }
                 }
 
@@ -1165,11 +1165,11 @@ namespace TouchPoint.Services
             catch (Exception e)
             {
                 Characteristic.ValueUpdated -= NoninPOReadIn;
-                ReadEventArgs temp = new ReadEventArgs(null);
-                temp.Success = false;
-                temp.Message = e.Message;
-                temp.DeviceReadSource = "Nonin3230_";
-                ReadCompleteLocal(temp);
+                ReadEventArgs result = new ReadEventArgs(null);
+                result.Success = false;
+                result.Message = e.Message;
+                result.DeviceReadSource = "Nonin3230_";
+                ReadCompleteLocal(result);
             }
         }
 

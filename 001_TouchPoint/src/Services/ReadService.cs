@@ -308,7 +308,6 @@ namespace TouchPoint.Services
             }
             catch (Exception e)
             {
-                var currentActive = adapter.ConnectedDevices;
                 if (ReadActive)
                 {
                     ReadActive = false;
@@ -415,7 +414,6 @@ namespace TouchPoint.Services
                 }
                 else if (!args.Success)
                 {
-                    var holdAdapter = adapter.ConnectedDevices;
                     if (ReadActive)
                     {
                         DevRead = false;
@@ -434,8 +432,7 @@ namespace TouchPoint.Services
         /// </summary>
         async Task LoadDevices()
         {
-            var temp = await localDbContext.PairedDevices.ToListAsync();
-            PairedDevices = temp;
+            PairedDevices = await localDbContext.PairedDevices.ToListAsync();
             
             // The last stored row of each type wins. Rows whose Type is not PO, WT, BP or BG are
             // ignored. A type with no row keeps whatever device an earlier call assigned.
@@ -755,7 +752,6 @@ namespace TouchPoint.Services
             }
             catch (Exception e)
             {
-                var tempAdapter = adapter.ConnectedDevices;
                 ReadEventArgs result = new ReadEventArgs(null);
                 result.Success = false;
                 result.Message = e.Message;
@@ -1057,15 +1053,13 @@ namespace TouchPoint.Services
                 // that answers it reaches OhCareBGReadIn.
                 Characteristic.ValueUpdated += OhCareBGReadIn;
                 await Characteristic.StartUpdatesAsync();
-                var tempBGarray = OhCaregetReadings();
-                await getBGCharacteristic.WriteAsync(tempBGarray);
+                await getBGCharacteristic.WriteAsync(OhCaregetReadings());
             }
             catch (Plugin.BLE.Abstractions.Exceptions.DeviceConnectionException e)
             {
             }
             catch (Exception e)
             {
-                var holdAdapter = adapter.ConnectedDevices;
                 ReadEventArgs result = new ReadEventArgs(null);
                 result.Success = false;
                 result.Message = e.Message;

@@ -265,7 +265,7 @@ namespace TouchPoint.ViewModels
         /// </summary>
         public async Task StartReading()
         {
-            TimeSpan timeSpan = new TimeSpan(0, 0, 30);
+            TimeSpan timeout = new TimeSpan(0, 0, 30);
             ConnectParameters paraMeters = new ConnectParameters();
 
             while (DevRead == false)
@@ -276,9 +276,9 @@ namespace TouchPoint.ViewModels
                     {
                         try
                         {
-                            using var cancellationtoken = new CancellationTokenSource(timeSpan);
-                            var device1 = await adapter.ConnectToKnownDeviceAsync(Guid.ParseExact(ReadDeviceId, "D"), paraMeters, cancellationtoken.Token);
-                            if (device1 != null)
+                            using var cancellationtoken = new CancellationTokenSource(timeout);
+                            var device = await adapter.ConnectToKnownDeviceAsync(Guid.ParseExact(ReadDeviceId, "D"), paraMeters, cancellationtoken.Token);
+                            if (device != null)
                             {
                                 ReadActive = true;
                                 break;
@@ -322,9 +322,9 @@ namespace TouchPoint.ViewModels
         public async void RestartReading(object sender, DeviceEventArgs args)
         {
            
-            var connectDevice = adapter.ConnectedDevices;
+            var connectedDevices = adapter.ConnectedDevices;
 
-            if (ReadActive && connectDevice.Count < 1)
+            if (ReadActive && connectedDevices.Count < 1)
             {
                 
                 DevRead = false;
@@ -414,14 +414,14 @@ namespace TouchPoint.ViewModels
                     var services = await device.GetServicesAsync();
                     foreach (var item in services)
                     {
-                        var chars = await item.GetCharacteristicsAsync();
-                        foreach (var chari in chars)
+                        var characteristics = await item.GetCharacteristicsAsync();
+                        foreach (var characteristic in characteristics)
                         {
                         }
                     }
 
-                    var servicei = await device.GetServiceAsync(DeviceConstants.CardioComm.ECG_Service_WECARDIO_ECG);
-                    Characteristic = await servicei.GetCharacteristicAsync(DeviceConstants.CardioComm.ECG_Characteristic_WECARDIO_ECG_Read);
+                    var ecgService = await device.GetServiceAsync(DeviceConstants.CardioComm.ECG_Service_WECARDIO_ECG);
+                    Characteristic = await ecgService.GetCharacteristicAsync(DeviceConstants.CardioComm.ECG_Characteristic_WECARDIO_ECG_Read);
                     await StopMonitoringDevice();
                 }
                 else
@@ -493,17 +493,17 @@ namespace TouchPoint.ViewModels
                 ecgReadingString = BitConverter.ToString(ecgValues).Replace("-", string.Empty);
                 sampleReading += ecgReadingString;
 
-                Int16 val1;
-                Int16 val2;
+                Int16 sample;
+                Int16 matchedSample;
 
                 // Reads ten machine-order Int16 values at offsets 0 to 18. A packet shorter than
                 // 20 bytes throws here, and the catch then unsubscribes.
                 for (int i = 0; i <= 18; i = i + 2)
                 {
-                    val1 = BitConverter.ToInt16(ecgValues, i);
-                    if ((val1 == 89) || (val1 == 90))
+                    sample = BitConverter.ToInt16(ecgValues, i);
+                    if ((sample == 89) || (sample == 90))
                     {
-                        val2 = BitConverter.ToInt16(ecgValues, i);
+                        matchedSample = BitConverter.ToInt16(ecgValues, i);
                     }
                 }
             }

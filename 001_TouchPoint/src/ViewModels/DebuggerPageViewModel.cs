@@ -201,7 +201,6 @@ namespace TouchPoint.ViewModels
                 }
             }
             catch (Exception er) {
-                var connectDevice = adapter.ConnectedDevices;
                 if (ReadActive)
                 {
                     ReadActive = false;
@@ -447,8 +446,7 @@ namespace TouchPoint.ViewModels
                 valueIn = false;
 
                 var service = await device.GetServiceAsync(DeviceConstants.CardioComm.ECG_Service_WECARDIO_ECG);
-                var chari = await service.GetCharacteristicAsync(DeviceConstants.CardioComm.ECG_Characteristic_WECARDIO_ECG_Read);
-                Characteristic = chari;
+                Characteristic = await service.GetCharacteristicAsync(DeviceConstants.CardioComm.ECG_Characteristic_WECARDIO_ECG_Read);
 
                 // The handler is attached before updates start so the first notification is
                 // caught. The timer is created here but is only started by that first
@@ -521,8 +519,6 @@ namespace TouchPoint.ViewModels
         {
             ecgTimer.Stop();
             StopMonitoringDevice();
-
-            var ecgJson1 = sampleReading;
         }
     }
 }

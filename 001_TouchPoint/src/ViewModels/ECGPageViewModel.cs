@@ -327,14 +327,14 @@ namespace TouchPoint.ViewModels
                         adapter.ScanMode = ScanMode.LowLatency;
                         await adapter.StartScanningForDevicesAsync();
                     }
-                    catch (Plugin.BLE.Abstractions.Exceptions.DeviceConnectionException err1)
+                    catch (Plugin.BLE.Abstractions.Exceptions.DeviceConnectionException ex)
                     {
                         await adapter.StopScanningForDevicesAsync();
                         await Task.Delay(1000);
                         adapter.ScanMode = ScanMode.LowLatency;
                         await adapter.StartScanningForDevicesAsync();
                     }
-                    catch (Exception err2)
+                    catch (Exception ex)
                     {
                         await adapter.StopScanningForDevicesAsync();
                         await Task.Delay(1000);

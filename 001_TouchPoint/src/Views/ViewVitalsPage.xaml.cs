@@ -53,7 +53,7 @@ namespace TouchPoint.Views
             };
             resources.Add("DeviceReadingTemplate", deviceReadingTemplate);
 
-            SetValue(ViewModelLocator.AutowireViewModelProperty, (bool?)true);
+            SetValue(ViewModelLocator.AutowireViewModelProperty, true);
             BackgroundColor = Color.White;
             Title = AppResources.ViewVitalsPageTitle;
 
@@ -201,7 +201,7 @@ namespace TouchPoint.Views
             // and all of them bind to that row's item.
             return new DataTemplate(() => {
                 var __cell = new ViewCell ();
-                __cell.Height = (double)30;
+                __cell.Height = 30;
                 var grid = new Grid {
                     ColumnDefinitions = {
                         new ColumnDefinition() {Width = (GridLength)(new GridLengthTypeConverter ().ConvertFromInvariantString ("40*"))},
@@ -211,38 +211,38 @@ namespace TouchPoint.Views
                 };
                 grid.Children.Add(new StackLayout {
                     Margin = (Thickness)new ThicknessTypeConverter ().ConvertFromInvariantString ("20,0,0,0"),
-                    Orientation = (StackOrientation)(StackOrientation.Horizontal),
-                    HorizontalOptions = (LayoutOptions)(LayoutOptions.StartAndExpand),
-                    VerticalOptions = (LayoutOptions)(LayoutOptions.CenterAndExpand),
+                    Orientation = StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.StartAndExpand,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
                     Children = {
                         new Label {
-                            Text = (string)"BP : ",
+                            Text = "BP : ",
                             Style = GetVitalsReadingLabelStyle()
                         },
                         CreateBoundReadingLabel("SystolicReading"),
                         new Label {
-                            Text = (string)"/",
+                            Text = "/",
                             Style = GetVitalsReadingLabelStyle()
                         },
                         CreateBoundReadingLabel("DiastolicReading")
                     }
                 }, 0, 0);
                 grid.Children.Add(new StackLayout {
-                    Orientation = (StackOrientation)(StackOrientation.Horizontal),
-                    HorizontalOptions = (LayoutOptions)(LayoutOptions.StartAndExpand),
-                    VerticalOptions = (LayoutOptions)(LayoutOptions.CenterAndExpand),
+                    Orientation = StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.StartAndExpand,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
                     Children = {
                         new Label {
-                            Text = (string)"HR : ",
+                            Text = "HR : ",
                             Style = GetVitalsReadingLabelStyle()
                         },
                         CreateBoundReadingLabel("HeartRateReading")
                     }
                 }, 1, 0);
                 grid.Children.Add(new StackLayout {
-                    Orientation = (StackOrientation)(StackOrientation.Horizontal),
-                    HorizontalOptions = (LayoutOptions)(LayoutOptions.CenterAndExpand),
-                    VerticalOptions = (LayoutOptions)(LayoutOptions.CenterAndExpand),
+                    Orientation = StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
                     Children = {
                         CreateBoundReadingLabel("LocalDate"),
                         CreateBoundReadingLabel("LocalTime")

@@ -200,8 +200,8 @@ namespace TouchPoint.Views
             // The factory runs once per realized row, so every cell gets its own grid and labels,
             // and all of them bind to that row's item.
             return new DataTemplate(() => {
-                var __cell = new ViewCell ();
-                __cell.Height = 30;
+                var cell = new ViewCell ();
+                cell.Height = 30;
                 var grid = new Grid {
                     ColumnDefinitions = {
                         new ColumnDefinition() {Width = (GridLength)(new GridLengthTypeConverter ().ConvertFromInvariantString ("40*"))},
@@ -248,8 +248,8 @@ namespace TouchPoint.Views
                         CreateBoundReadingLabel("LocalTime")
                     }
                 }, 2, 0);
-                __cell.View = grid;
-                return __cell;
+                cell.View = grid;
+                return cell;
             });
         }
 

@@ -293,16 +293,16 @@ namespace TouchPoint.ViewModels
             if (patient_name != null)
             {
                 Title = "Vitals - " + patient_name;
-                string patientId = await SecureStorage.GetAsync("patient_id");
+                string storedId = await SecureStorage.GetAsync("patient_id");
                 // If patient_name is stored, patient_id and provider_id must also be stored as
                 // integer strings, otherwise int.Parse throws.
-                PatientID = int.Parse(patientId);
+                PatientID = int.Parse(storedId);
 
-                patientId = await SecureStorage.GetAsync("provider_id");
-                ProviderID = int.Parse(patientId);
+                storedId = await SecureStorage.GetAsync("provider_id");
+                ProviderID = int.Parse(storedId);
 
-                patientId = await SecureStorage.GetAsync("app_id");
-                DeviceID = patientId;
+                storedId = await SecureStorage.GetAsync("app_id");
+                DeviceID = storedId;
             }
             else
             {
@@ -318,14 +318,14 @@ namespace TouchPoint.ViewModels
             if (patient_name != null)
             {
                 Title = "Vitals - " + patient_name;
-                string patientId = await SecureStorage.GetAsync("patient_id");
-                PatientID = int.Parse(patientId);
+                string storedId = await SecureStorage.GetAsync("patient_id");
+                PatientID = int.Parse(storedId);
 
-                patientId = await SecureStorage.GetAsync("provider_id");
-                ProviderID = int.Parse(patientId);
+                storedId = await SecureStorage.GetAsync("provider_id");
+                ProviderID = int.Parse(storedId);
 
-                patientId = await SecureStorage.GetAsync("app_id");
-                DeviceID = patientId;
+                storedId = await SecureStorage.GetAsync("app_id");
+                DeviceID = storedId;
             }
             else
             {

@@ -618,8 +618,7 @@ namespace TouchPoint.ViewModels
                 else if (pn.type == PushNotificationTypes.video)
                 {
 
-                    string url = pn.VidLink;
-                    await Browser.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
+                    await Browser.OpenAsync(pn.VidLink, BrowserLaunchMode.SystemPreferred);
                 }
             }
         }

@@ -682,26 +682,26 @@ namespace TouchPoint.ViewModels
         {
             var allRecords = await localDbContext.PairedDevices.ToListAsync();
 
-            foreach (PairedDevice d in allRecords)
+            foreach (PairedDevice device in allRecords)
             {
                 // Type values are matched exactly and are case-sensitive.
-                if(d.Type == "PO")
+                if(device.Type == "PO")
                 {
                     PODevice = true;
                 }
-                if(d.Type == "WT")
+                if(device.Type == "WT")
                 {
                     WTDevice = true;
                 }
-                if(d.Type == "BP")
+                if(device.Type == "BP")
                 {
                     BPDevice = true;
                 }
-                if(d.Type == "BG")
+                if(device.Type == "BG")
                 {
                     BGDevice = true;
                 }
-                if(d.Type == "T")
+                if(device.Type == "T")
                 {
                     TDevice = true;
                 }

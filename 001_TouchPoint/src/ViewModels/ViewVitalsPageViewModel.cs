@@ -85,9 +85,9 @@ namespace TouchPoint.ViewModels
                 var readings = await localDbContext.GetAllDeviceReadings();
                 Readings.Clear();
                 var sourcelist = readings.OrderByDescending(x => x.DateTime);
-                foreach (IDeviceReading b in sourcelist)
+                foreach (IDeviceReading reading in sourcelist)
                 {
-                    Readings.Add(b);
+                    Readings.Add(reading);
                 }
             }
             catch(Exception ex)

@@ -98,7 +98,7 @@ namespace TouchPoint
                 else{
                     iInstallID = Guid.NewGuid().ToString();
                 }
-                await SecureStorage.SetAsync("install_id", iInstallID.ToString());
+                await SecureStorage.SetAsync("install_id", iInstallID);
 
                 var patientID = await SecureStorage.GetAsync("patient_id");
                 var providerID = await SecureStorage.GetAsync("provider_id");

@@ -979,49 +979,49 @@ namespace TouchPoint.ViewModels
             var sliderValue = TenPointQuestionValue;
             var questionText = QuestionText;
 
-            // Each bound is the single-precision value nearest a tenth (0.1f to 0.9f) written out
-            // as a double. Together they split the slider's 0–1 range into ten buckets, and each
-            // upper bound is inclusive. Example: 0.35 lies in (0.3f, 0.4f] and shows "4". The
-            // starting 0.5 lies in (0.4f, 0.5] and shows "5". Any value at or below 0.1f shows
-            // "1".
-            if (sliderValue <= .100000001490116119384765625 && questionText != "1")
+            // Each bound is the single-precision value nearest a tenth (0.1f to 0.9f), compared as
+            // a double; the bound between 6 and 7 lies a little below 0.6f. Together they split
+            // the slider's 0–1 range into ten buckets, and each upper bound is inclusive. Example:
+            // 0.35 lies in (0.3f, 0.4f] and shows "4". The starting 0.5 lies in (0.4f, 0.5] and
+            // shows "5". Any value at or below 0.1f shows "1".
+            if (sliderValue <= 0.1f && questionText != "1")
             {
                 TenPointQuestionString = "1";
             }
-            else if (sliderValue > .100000001490116119384765625 && sliderValue <= .200000002980232238769531250 && questionText != "2")
+            else if (sliderValue > 0.1f && sliderValue <= 0.2f && questionText != "2")
             {
                 TenPointQuestionString = "2";
                 TenSelected = int.Parse(tenPointQuestionString);
             }
-            else if (sliderValue > .2000000029802322387695312500 && sliderValue <= .3000000119209289550781250000 && questionText != "3")
+            else if (sliderValue > 0.2f && sliderValue <= 0.3f && questionText != "3")
             {
                 TenPointQuestionString = "3";
             }
-            else if (sliderValue > .30000001192092895507812500000 && sliderValue <= .40000000596046447753906250000 && questionText != "4")
+            else if (sliderValue > 0.3f && sliderValue <= 0.4f && questionText != "4")
             {
                 TenPointQuestionString = "4";
             }
-            else if (sliderValue > .40000000596046447753906250000 && sliderValue <= .50000000000000000000000000000 && questionText != "5")
+            else if (sliderValue > 0.4f && sliderValue <= 0.5 && questionText != "5")
             {
                 TenPointQuestionString = "5";
             }
-            else if (sliderValue > .500000000000000000000000000000 && sliderValue <= .600000002384185791015625 && questionText != "6")
+            else if (sliderValue > 0.5 && sliderValue <= 0.600000002384185791015625 && questionText != "6")
             {
                 TenPointQuestionString = "6";
             }
-            else if (sliderValue > .600000002384185791015625 && sliderValue <= .69999998807907104492187500 && questionText != "7")
+            else if (sliderValue > 0.600000002384185791015625 && sliderValue <= 0.7f && questionText != "7")
             {
                 TenPointQuestionString = "7";
             }
-            else if (sliderValue > .699999988079071044921875000 && sliderValue <= .800000011920928955078125 && questionText != "8")
+            else if (sliderValue > 0.7f && sliderValue <= 0.8f && questionText != "8")
             {
                 TenPointQuestionString = "8";
             }
-            else if (sliderValue > .80000001192092895507812500 && sliderValue <= .899999976158142089843750 && questionText != "9")
+            else if (sliderValue > 0.8f && sliderValue <= 0.9f && questionText != "9")
             {
                 TenPointQuestionString = "9";
             }
-            else if (sliderValue > .899999976158142089843750 && questionText != "10")
+            else if (sliderValue > 0.9f && questionText != "10")
             {
                 TenPointQuestionString = "10";
             }

@@ -150,13 +150,13 @@ namespace TouchPoint.Views
                 Grid.SetColumnSpan(readingStack, 2);
 
                 var captionLabel = new Label { Text = "BG : " };
-                captionLabel.Style = FindStyle("ViewVitalsReadingLabel");
+                captionLabel.Style = FindStyle(ReadingLabelStyleKey);
                 readingStack.Children.Add(captionLabel);
 
                 var readingLabel = new Label();
                 // The path is resolved against each row item and must match its property name.
                 readingLabel.SetBinding(Label.TextProperty, "Reading");
-                readingLabel.Style = FindStyle("ViewVitalsReadingLabel");
+                readingLabel.Style = FindStyle(ReadingLabelStyleKey);
                 readingStack.Children.Add(readingLabel);
 
                 grid.Children.Add(readingStack);
@@ -170,12 +170,12 @@ namespace TouchPoint.Views
 
                 var dateLabel = new Label();
                 dateLabel.SetBinding(Label.TextProperty, "LocalDate");
-                dateLabel.Style = FindStyle("ViewVitalsReadingLabel");
+                dateLabel.Style = FindStyle(ReadingLabelStyleKey);
                 dateTimeStack.Children.Add(dateLabel);
 
                 var timeLabel = new Label();
                 timeLabel.SetBinding(Label.TextProperty, "LocalTime");
-                timeLabel.Style = FindStyle("ViewVitalsReadingLabel");
+                timeLabel.Style = FindStyle(ReadingLabelStyleKey);
                 dateTimeStack.Children.Add(timeLabel);
 
                 grid.Children.Add(dateTimeStack);
@@ -271,9 +271,9 @@ namespace TouchPoint.Views
         /// </summary>
         private Style GetVitalsReadingLabelStyle()
         {
-            if (Resources != null && Resources.TryGetValue("ViewVitalsReadingLabel", out var value))
+            if (Resources != null && Resources.TryGetValue(ReadingLabelStyleKey, out var value))
                 return (Style)value;
-            return (Style)Application.Current.Resources["ViewVitalsReadingLabel"];
+            return (Style)Application.Current.Resources[ReadingLabelStyleKey];
         }
 
         private ViewCell LoadPulseOxTemplate()

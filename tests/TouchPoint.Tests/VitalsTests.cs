@@ -77,7 +77,7 @@ namespace TouchPoint.Tests
             var manual = new BloodGlucoseReading { Reading = 222 };
             Store(weight, manual, new PairedDevice { Type = "WT", DeviceId = Guid.NewGuid().ToString() });
             var ecg = new ECGReading { DataStream = "0A0B0C0D", ReadingInputType = ReadingInputType.Device };
-            Preferences.Set("ECGReadings", JsonConvert.SerializeObject(new List<ECGReading> { ecg }));
+            Preferences.Set(App.ECG_Readings, JsonConvert.SerializeObject(new List<ECGReading> { ecg }));
 
             Do("menu");
             var shown = Do("tap Vital Signs");
@@ -87,7 +87,7 @@ namespace TouchPoint.Tests
             Assert.True(Logged("type=ecg value=0A0B0C0D"));
             Assert.True(Synced(db => db.WeightScaleReadings.Single()));
             Assert.False(Synced(db => db.BloodGlucoseReadings.Single()));
-            Assert.True(JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get("ECGReadings", null)).Single().SyncedToServer);
+            Assert.True(JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get(App.ECG_Readings, null)).Single().SyncedToServer);
 
             shown = Do("tap PulseOx");
             Assert.Contains("check the oximeter", shown);

@@ -190,9 +190,9 @@ namespace TouchPoint.ViewModels
 
                 // The paired monitor is stored as JSON under "ECGDevice". Its DeviceId is matched
                 // against discovered devices.
-                if (Preferences.ContainsKey("ECGDevice"))
+                if (Preferences.ContainsKey(App.ECG_Device))
                 {
-                    ReadDevice = JsonConvert.DeserializeObject<BLEDevice>(Preferences.Get("ECGDevice", null));
+                    ReadDevice = JsonConvert.DeserializeObject<BLEDevice>(Preferences.Get(App.ECG_Device, null));
                 }
                 else
                 {
@@ -218,9 +218,9 @@ namespace TouchPoint.ViewModels
                     ReadingInstructions = AppResources.ECGReadInstruct;
                     ReadingValue = AppResources.ECGWaitStart;
 
-                    if (Preferences.ContainsKey("ECGDevice"))
+                    if (Preferences.ContainsKey(App.ECG_Device))
                     {
-                        ReadDevice = JsonConvert.DeserializeObject<BLEDevice>(Preferences.Get("ECGDevice", null));
+                        ReadDevice = JsonConvert.DeserializeObject<BLEDevice>(Preferences.Get(App.ECG_Device, null));
                     }
                     else
                     {
@@ -248,13 +248,13 @@ namespace TouchPoint.ViewModels
             var readings = new List<ECGReading>();
             // Readings accumulate as one JSON list under "ECGReadings". Each save rewrites the
             // whole list with the new reading appended.
-            if (Preferences.ContainsKey("ECGReadings"))
+            if (Preferences.ContainsKey(App.ECG_Readings))
             {
-                readings = JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get("ECGReadings", null));
+                readings = JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get(App.ECG_Readings, null));
             }
 
             readings.Add(UserReading);
-            Preferences.Set("ECGReadings", JsonConvert.SerializeObject(readings));
+            Preferences.Set(App.ECG_Readings, JsonConvert.SerializeObject(readings));
 
             await NavigateBack(1);
         }

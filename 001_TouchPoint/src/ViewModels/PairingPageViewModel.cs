@@ -748,7 +748,7 @@ namespace TouchPoint.ViewModels
                             currentdevice.Type = "ECG";
                             currentdevice.DeviceId = DeviceID;
                             currentdevice.AddedOn = DateTime.Now;
-                            Preferences.Set("ECGDevice", JsonConvert.SerializeObject(currentdevice));
+                            Preferences.Set(App.ECG_Device, JsonConvert.SerializeObject(currentdevice));
                             //Store Info into Cloud Also:
                             BioDevice.biodevice_action = 1;  //Save Button
                             BioDevice.biodevice_type = 9;  //ECG

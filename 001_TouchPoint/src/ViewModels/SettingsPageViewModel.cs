@@ -391,9 +391,9 @@ namespace TouchPoint.ViewModels
             }
             // The ECG device is not a database row. It is kept as JSON in Preferences under
             // "ECGDevice", so HandleECG removes that key instead of a row.
-            if (Preferences.ContainsKey("ECGDevice"))
+            if (Preferences.ContainsKey(App.ECG_Device))
             {
-                ECGDevice = JsonConvert.DeserializeObject<BLEDevice>(Preferences.Get("ECGDevice", null));
+                ECGDevice = JsonConvert.DeserializeObject<BLEDevice>(Preferences.Get(App.ECG_Device, null));
                 PairedECGName = ECGDevice.Manufacturer + " " + AppResources.ECG;
             }
         }
@@ -586,7 +586,7 @@ namespace TouchPoint.ViewModels
                     {
                         // Removing the preference is the whole local unpairing for ECG. Nothing is
                         // saved to the database here.
-                        Xamarin.Essentials.Preferences.Remove("ECGDevice");
+                        Xamarin.Essentials.Preferences.Remove(App.ECG_Device);
                         BioDeviceRequest request = new BioDeviceRequest();
                         request.biodevice_action = 2;
                         request.biodevice_type = 9;
@@ -643,7 +643,7 @@ namespace TouchPoint.ViewModels
             await _localDbContext.RemoveUserData();
             // ECG readings are kept in Preferences, so they are removed here separately from the
             // database user data.
-            Xamarin.Essentials.Preferences.Remove("ECGReadings");
+            Xamarin.Essentials.Preferences.Remove(App.ECG_Readings);
             var savedToken = await SecureStorage.GetAsync("pns_token");
             // SecureStorage.RemoveAll wipes every key, so the push token is read first and written
             // back afterwards. The device keeps its notification registration for the next

@@ -226,9 +226,9 @@ namespace TouchPoint.ViewModels
 
             // The stored ECG list must hold at least one reading. With an empty list,
             // FirstOrDefault returns null and the next line throws.
-            if (Preferences.ContainsKey("ECGReadings"))
+            if (Preferences.ContainsKey(App.ECG_Readings))
             {
-                ECGReading ECGServerRec = JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get("ECGReadings", null)).OrderByDescending(x => x.DateTime).FirstOrDefault();
+                ECGReading ECGServerRec = JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get(App.ECG_Readings, null)).OrderByDescending(x => x.DateTime).FirstOrDefault();
                 ECGTime = ECGServerRec.LocalTime;
                 ECGDate = ECGServerRec.LocalDate;
             }
@@ -456,10 +456,10 @@ namespace TouchPoint.ViewModels
 
             try
             {
-                if (Preferences.ContainsKey("ECGReadings"))
+                if (Preferences.ContainsKey(App.ECG_Readings))
                 {
                     List<ECGReading> remainingReadings = new List<ECGReading>();
-                    List<ECGReading> ECGReadingList = JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get("ECGReadings", null));
+                    List<ECGReading> ECGReadingList = JsonConvert.DeserializeObject<List<ECGReading>>(Preferences.Get(App.ECG_Readings, null));
 
                     foreach (var reading in ECGReadingList)
                     {
@@ -492,14 +492,14 @@ namespace TouchPoint.ViewModels
                                 // finds a latest ECG time and date to show.
                                 reading.SyncedToServer = true;
                                 remainingReadings.Add(reading);
-                                Preferences.Set("ECGReadings", JsonConvert.SerializeObject(remainingReadings));
+                                Preferences.Set(App.ECG_Readings, JsonConvert.SerializeObject(remainingReadings));
                             }
                             // Any other sent reading is stored as synced at once, so it is not
                             // sent again.
                             else
                             {
                                 reading.SyncedToServer = true;
-                                Preferences.Set("ECGReadings", JsonConvert.SerializeObject(ECGReadingList));
+                                Preferences.Set(App.ECG_Readings, JsonConvert.SerializeObject(ECGReadingList));
                             }
                         }
                     }
@@ -708,7 +708,7 @@ namespace TouchPoint.ViewModels
             }
 
             // An ECG device is known from its Preferences key, not from the PairedDevices table.
-            if (Preferences.ContainsKey("ECGDevice"))
+            if (Preferences.ContainsKey(App.ECG_Device))
             {
                 ECGDevice = true;
             }

@@ -112,9 +112,8 @@ namespace TouchPoint.Droid
                 }
                 
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                var m = "NewToken Error! " + ex.Message;
             }           
         }
 
@@ -195,9 +194,8 @@ namespace TouchPoint.Droid
                     player.Start();
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                var m = ex.Message;
             }
         }
 

@@ -15,8 +15,7 @@ namespace TouchPoint.Droid.Services
             // On Android this is the app's private files directory.
             var docsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal); // Documents folder
             // The fixed file name means every caller opens the same database.
-            var path = Path.Combine(docsPath, sqliteFilename);
-            return path;
+            return Path.Combine(docsPath, sqliteFilename);
         }
     }
 }

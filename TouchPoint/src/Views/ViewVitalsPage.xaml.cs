@@ -150,13 +150,13 @@ namespace TouchPoint.Views
                 Grid.SetColumnSpan(readingStack, 2);
 
                 var captionLabel = new Label { Text = "BG : " };
-                captionLabel.Style = FindStyle(ReadingLabelStyleKey);
+                captionLabel.Style = FindReadingLabelStyle();
                 readingStack.Children.Add(captionLabel);
 
                 var readingLabel = new Label();
                 // The path is resolved against each row item and must match its property name.
                 readingLabel.SetBinding(Label.TextProperty, "Reading");
-                readingLabel.Style = FindStyle(ReadingLabelStyleKey);
+                readingLabel.Style = FindReadingLabelStyle();
                 readingStack.Children.Add(readingLabel);
 
                 grid.Children.Add(readingStack);
@@ -170,29 +170,18 @@ namespace TouchPoint.Views
 
                 var dateLabel = new Label();
                 dateLabel.SetBinding(Label.TextProperty, "LocalDate");
-                dateLabel.Style = FindStyle(ReadingLabelStyleKey);
+                dateLabel.Style = FindReadingLabelStyle();
                 dateTimeStack.Children.Add(dateLabel);
 
                 var timeLabel = new Label();
                 timeLabel.SetBinding(Label.TextProperty, "LocalTime");
-                timeLabel.Style = FindStyle(ReadingLabelStyleKey);
+                timeLabel.Style = FindReadingLabelStyle();
                 dateTimeStack.Children.Add(timeLabel);
 
                 grid.Children.Add(dateTimeStack);
 
                 return new ViewCell { Height = 30, View = grid };
             });
-        }
-
-        private Style FindStyle(string key) {
-            object value;
-            // Page resources take precedence over application resources with the same key. A
-            // missing key or a non-Style value yields null, which leaves the label's default look.
-            if (Resources != null && Resources.TryGetValue(key, out value))
-                return value as Style;
-            if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value as Style;
-            return null;
         }
 
         private DataTemplate CreateVitalsDataTemplate()
